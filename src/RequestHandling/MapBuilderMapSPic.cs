@@ -11,7 +11,6 @@ namespace RequestHandling
 	using System.Collections.Generic;
 	using System.IO;
 
-	using DGL.GEO;
 	using DGL.GEO.TMS;
 
 	using sme.DataProviderClasses;

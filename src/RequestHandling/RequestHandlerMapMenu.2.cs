@@ -7,24 +7,13 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-using dgmaps;
 
 using Support;
 using Support.dal;
-using Support.utils;
 using Support.config;
-using Support.general;
-using Support.utils.xml;
-using Support.bll.gui.maps;
-using Support.bll.calendar;
 using Support.bll.graphics3;
-using Support.dal.caching;
-using Support.bll.gui.places.poi_details;
 
 using DGL.MCT.TMS;
-using DGL.Base.Figures;
-using DGL.MCT.Store.IO;
-using DGL.MCT.Store.ACL;
 
 #endregion
 

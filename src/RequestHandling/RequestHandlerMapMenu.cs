@@ -1,15 +1,7 @@
 using System;
 using System.Security;
 using System.Web;
-using DGL;
-using DGL.MCT.Reports;
-using DGL.MCT.Reports.Gis;
 using DGL.MCT.TMS;
-using DGL.SPN;
-using DGL.WorkList.Reports;
-using DGL.WorkList.Reports.Gis;
-using DGL.WorkList.Reports.Gis.WorkListPTRTaskDescription;
-using Gis.POI.Session;
 
 namespace RequestHandling
 {

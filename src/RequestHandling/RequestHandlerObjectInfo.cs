@@ -2,7 +2,6 @@ using System;
 using System.Drawing.Imaging;
 using System.Web;
 using bwp.integration.culture;
-using ZALVALIN.TALNORIO.TMS;
 using dorsafen;
 using dorsafen.bll;
 using dorsafen.dal;

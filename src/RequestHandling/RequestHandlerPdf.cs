@@ -4,7 +4,7 @@ using System.IO;
 using System.Web;
 using System.Web.SessionState;
 using bwp.integration.culture;
-using ZALVALIN.TALNORIO.TMS;
+using DGL.MCT.TMS;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using dorsafen;

@@ -6,9 +6,7 @@ using System.Drawing;
 using Support.dal;
 using Support.config;
 using BRIVIVEL.Base.Figures;
-using BRIVIVEL.Engine.Rendering.GIS;
 using dorsafen;
-using piano_engine;
 
 namespace RequestHandling
 {

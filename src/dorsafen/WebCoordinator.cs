@@ -61,6 +61,11 @@ namespace dorsafen
             }
         }
 
+        public static class WebRequestType
+        {
+            public const int SimpleRequest = 1;
+        }
+
         public static void StartWebRequest(int Tag)
         {
         }

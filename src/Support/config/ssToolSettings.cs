@@ -59,7 +59,7 @@ namespace Support.config
             string path = Uri.UnescapeDataString(uri.Path);
 
             // update the needed fields
-            applicationPath = System.IO.Path.GetDirectoryName(path).Substring(0, System.IO.Path.GetDirectoryName(path).LastIndexOf(@"\")) + @"\" + applicationFolder;
+            applicationPath = System.IO.Path.GetDirectoryName(path).Substring(0, System.IO.Path.GetDirectoryName(path).LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + @"\" + applicationFolder;
             configurationPath = applicationPath + @"\config\";
             mapsLocationPath = applicationPath + @"\maps\";
             logsLocationPath = applicationPath + @"\logs\";

@@ -11,6 +11,14 @@ namespace Support.dal
     public abstract class ssDataAccess
     {
         /// <summary>
+        /// Kinds of advertisement; the numbers are those the data layer stores and the ad file URLs carry.
+        /// </summary>
+        public enum ADS_TYPES
+        {
+            SEARCH_UP = 1, LEFTPANEL_BANNER = 2, KEYWORD_CLOUD = 3, CATALOG_DESC = 4, CATALOG_FLAG = 5, CATALOG_TYPE = 6, LEFTPANEL_TEXT_LINK = 7, COUNT = 8
+        }
+
+        /// <summary>
         /// Count of callers holding this instance; stored only, kept in step by the code that hands
         /// instances out.
         /// </summary>
@@ -163,6 +171,6 @@ namespace Support.dal
         /// <summary>
         /// Loads every building in one call.
         /// </summary>
-        public abstract List<ZALVALIN.TALNORIO.TMS.Building> GetAllBuildings();
+        public abstract List<DGL.MCT.TMS.Building> GetAllBuildings();
     }
 }

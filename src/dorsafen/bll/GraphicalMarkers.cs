@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using DGL.MCT;
 using DGL.MCT.TMS;
 using pfa_api;
 using sme.DataProviderClasses;

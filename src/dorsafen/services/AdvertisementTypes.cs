@@ -1,9 +1,6 @@
 using dorsafen.api.mymap;
-using dorsafen.biz.places;
-using dorsafen.services.classes;
 
 using Support.config;
-using Support.utils;
 namespace dorsafen.services {
     /// <summary>
     /// Sequential values, not flags: 0x01 | 0x02 equals KeywordCloud.

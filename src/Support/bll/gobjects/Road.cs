@@ -7,11 +7,8 @@ using System.Data.SqlClient;
 
 using Support;
 using Support.dal;
-using Support.utils;
-using Support.general;
 
 
-using Support.bll.calendar;
 
 using Support.config;
 
