@@ -23,7 +23,32 @@ namespace bwp_map.Tests
             Cultures lang;
             SetLanguage(context, out lang);
             Assert.Equal(Cultures.AZ, lang);
-            Assert.Equal((int)Cultures.LNG_AZ, context.Session["uiLanguage"]);
+
+            var next = Context("");
+            next.Session["uiLanguage"] = context.Session["uiLanguage"];
+            SetLanguage(next, out lang);
+            Assert.Equal(Cultures.LNG_AZ, lang);
+
+            SetLanguage(Context("lng=xx"), out lang);
+            Assert.Equal(Cultures.English, lang);
+        }
+
+        [Fact]
+        public void CoordinatesAreClampedAndScaleGivesZoom()
+        {
+            double cx, cy; byte cs, cz;
+            SetCoordinates(Context("cx=49.85&cy=40.37&cs=30"), out cx, out cy, out cs, out cz);
+            Assert.Equal(49.85, cx, 6);
+            Assert.Equal(40.37, cy, 6);
+            Assert.Equal(22, cs);
+            Assert.Equal(4, cz);
+
+            SetCoordinates(Context("cx=bad&cs=12&cz=2"), out cx, out cy, out cs, out cz);
+            Assert.Equal(0, cx);
+            Assert.Equal(4, cz);
+
+            SetCoordinates(Context("cs=12"), out cx, out cy, out cs, out cz);
+            Assert.Equal(14, cz);
         }
     }
 }
