@@ -70,7 +70,7 @@ namespace RequestHandling
             // "/mapspic.do" is added.
             VirtPath = VirtPath.Substring(0, VirtPath.LastIndexOf("/") + 1);
             // Identity-H encoding lets this one font show Azerbaijani, Cyrillic and Latin text.
-            Font helevaticalBold = FontFactory.GetFont("c:/windows/fonts/arial.ttf", "Identity-H", 13);
+            Font helevaticalBold = FontFactory.GetFont(Support.config.ssToolSettings.pdfFontPath, "Identity-H", 13);
             Image logo = null;
 
             if (CurrentLanguage == Cultures.Azeri)
@@ -211,7 +211,7 @@ namespace RequestHandling
                     // lines, giving striped rows.
                     if (i % 2 == 0)
                     {
-                        rpCell.BackgroundColor = BaseColor.WHITE;
+                        rpCell.BackgroundColor = BaseColor.White;
                         rpCell.BorderWidthBottom = 0;
                         rpCell.BorderWidthTop = 0;
                     }
@@ -257,15 +257,15 @@ namespace RequestHandling
             signature.SpacingBefore = 30;
             if (CurrentLanguage == Cultures.Azeri)
             {
-                signature.Add("Copyright © 2010 CityMaps.example - Northwind Xəritə Agentliyi");
+                signature.Add(new Chunk("Copyright © 2010 CityMaps.example - Northwind Xəritə Agentliyi", helevaticalBold));
             }
             else if (CurrentLanguage == Cultures.English)
             {
-                signature.Add("Copyright © 2010 CityMaps.example - Northwind Map Agency");
+                signature.Add(new Chunk("Copyright © 2010 CityMaps.example - Northwind Map Agency", helevaticalBold));
             }
             else if (CurrentLanguage == Cultures.Russian)
             {
-                signature.Add("Copyright © 2010 CityMaps.example - Картографическое агентство Northwind");
+                signature.Add(new Chunk("Copyright © 2010 CityMaps.example - Картографическое агентство Northwind", helevaticalBold));
             }
             doc.Add(signature);
             // The document must be closed before reading the stream, or the PDF is incomplete.

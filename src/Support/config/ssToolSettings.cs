@@ -43,6 +43,9 @@ namespace Support.config
         /// <summary> map target page where to open the HTML page</summary>
         public static string map_HTML_Page_Target;
 
+        /// <summary> the TrueType font of the PDF reports</summary>
+        public static string pdfFontPath;
+
         /// <summary> configuration files refresh rate (in milliseconds)</summary>
         public static int ConfigurationRefreshRate = 3000;
 
@@ -89,6 +92,7 @@ namespace Support.config
             map_HTML_Page_ru = configFile.GetSetting("html_pages/map_container/page_ru", "index_ru.htm");
             // fill in the page for the map application
             map_HTML_Page_Target = configFile.GetSetting("html_pages/map_container/target_page", "_self");
+            pdfFontPath = configFile.GetSetting("pdf/fontPath", "c:/windows/fonts/arial.ttf");
         }
     }
 }
