@@ -801,7 +801,7 @@ namespace RequestHandling
 					}
 
 					//===========================================================
-					StringFormat StrFormat1 = StringFormat.GenericTypographic;
+					StringFormat StrFormat1 = new StringFormat(StringFormat.GenericTypographic);
 					StrFormat1.Alignment = StringAlignment.Center;
 					StrFormat1.LineAlignment = StringAlignment.Near;
 					POIStateTypeSubtype TypeSubtype = new POIStateTypeSubtype();
@@ -1553,7 +1553,7 @@ namespace RequestHandling
 			}
 
 			//===================================
-			StringFormat StrFormat1 = StringFormat.GenericTypographic;
+			StringFormat StrFormat1 = new StringFormat(StringFormat.GenericTypographic);
 			StrFormat1.Alignment = StringAlignment.Center;
 			StrFormat1.LineAlignment = StringAlignment.Near;
 

@@ -11,6 +11,7 @@ using ImageManipulation;
 using System.Drawing.Imaging;
 using System.Windows.Media.Imaging;
 using DGL.MCT.TMS;
+using TMS = DGL.MCT.TMS;
 using Extra;
 using System.Collections.Generic;
 using System.Drawing.Text;
@@ -683,7 +684,7 @@ namespace RequestHandling
                 if (MapMode3D == false && zL > 15)
                 {
                     TMS.Building[][] B = DataProvider.TMS_Store.Collection_Buildings.Get_DataByXY(XMin, XMax, YMin, YMax, 18);
-                    StringFormat format = StringFormat.GenericTypographic;
+                    StringFormat format = new StringFormat(StringFormat.GenericTypographic);
                     format.Alignment = StringAlignment.Center;
                     format.LineAlignment = StringAlignment.Center;
 
@@ -1145,7 +1146,7 @@ namespace RequestHandling
 
                 new POIStateTypeSubtype((byte[])context.Session["POI_Vis"]);
 
-                StringFormat format1 = StringFormat.GenericTypographic;
+                StringFormat format1 = new StringFormat(StringFormat.GenericTypographic);
                 format1.Alignment = StringAlignment.Center;
                 format1.LineAlignment = StringAlignment.Near;
 
@@ -1266,7 +1267,8 @@ namespace RequestHandling
                 {
                     // PNG is written to a memory stream first and then copied to the response. The
                     // GDI+ PNG encoder needs a seekable stream, and the response stream is not
-                    // seekable.
+                    // seekable. The builder keeps its stream, so it is emptied before each tile.
+                    MStream.SetLength(0);
                     bmp.Save(MStream, ImageFormat.Png);
                     MStream.WriteTo(context.Response.OutputStream);
                 }
