@@ -1,17 +1,26 @@
 #!/bin/bash
-# Builds and starts the site on 127.0.0.1: nginx-light in front of mono-fastcgi-server4.
-# Stops what it started on Ctrl-C. Ports: BWP_PORT (web, 8080), BWP_FCGI_PORT (9001).
+# Builds and starts the site on 127.0.0.1: the SQL Server stand-in of stubs/, then nginx-light in front of
+# mono-fastcgi-server4. Stops what it started on Ctrl-C.
+# Ports: BWP_PORT (web, 8080), BWP_FCGI_PORT (9001), BWP_SQL_PORT (14330, as in site/Web.config).
 set -e
 root="$(cd "$(dirname "$0")/.." && pwd)"
 port="${BWP_PORT:-8080}"
 fcgi="${BWP_FCGI_PORT:-9001}"
 run="${BWP_RUN_DIR:-/tmp/bwp_map_run}"
 mkdir -p "$run"
-[ "$1" = "--no-build" ] || dotnet build "$root/src/bwp_map.csproj" -c Release -v q -nologo
+sql="${BWP_SQL_PORT:-14330}"
+if [ "$1" != "--no-build" ]; then
+    dotnet build "$root/src/bwp_map.csproj" -c Release -v q -nologo
+    dotnet build "$root/stubs/SqlServerStandIn" -c Release -v q -nologo
+fi
 
 pids=""
 stop() { [ -n "$pids" ] && kill $pids 2>/dev/null; wait 2>/dev/null; exit 0; }
 trap stop INT TERM
+
+dotnet "$root/stubs/SqlServerStandIn/bin/Release/net10.0/SqlServerStandIn.dll" --port $sql --scripts "$root/db" > "$run/sql.log" 2>&1 &
+pids="$pids $!"
+for i in $(seq 60); do grep -q listening "$run/sql.log" && break; sleep 0.5; done
 
 export MONO_IOMAP=all
 fastcgi-mono-server4 /applications=/:"$root/site" /socket=tcp:127.0.0.1:$fcgi /printlog=true /loglevels=Standard > "$run/fastcgi.log" 2>&1 &
