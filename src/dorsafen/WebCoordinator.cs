@@ -23,11 +23,11 @@ namespace dorsafen
 
 
             Coordinator.Initialize();
-            DataProvider.TMS_Store.ActivateMessageLogger(sme.ConfiguratorClasses.ModuleConfiguration.logsLocationPath);
+            DataProvider.TMS_Store.ActivateMessageLogger(ssToolSettings.logsLocationPath);
 
             ssDataAccessManager.Initialize();
 
-            dorsafen.dal.small.POI_MainGIS.FillByImages(sme.ConfiguratorClasses.ModuleConfiguration.applicationPath + "\\img\\map_icnl\\poi_mgis_", ".png");
+            dorsafen.dal.small.POI_MainGIS.FillByImages(ssToolSettings.applicationPath + "\\img\\map_icnl\\poi_mgis_", ".png");
 
             Coordinator.do_map_load_map_file();
 
@@ -41,10 +41,8 @@ namespace dorsafen
             DataProvider.TMS_Store.Collection_Buildings_3D.BuildIndexes(50);
 
             DataProvider.TMS_Store.doasn_map_index_buildings3D();
-            TMSStoreSearchEngine.Synonyms_FileName = sme.ConfiguratorClasses.ModuleConfiguration.seSynonymsFile;
+            TMSStoreSearchEngine.Synonyms_FileName = ssToolSettings.seSynonymsFile;
             pfa_api.pfa_engine.LoadNetwork(DataProvider.TMS_Store);
-
-            piano_engine.engine_manager.Initialize();
 
             string[] RM = new string[] { "ОНУШ", "ОНУВ", 
         "ПГ", "ОПР", "ОЗЛБ", "ОССтд", "ОДКМнмт", 

@@ -19,6 +19,8 @@ namespace Support.config
         public static string configurationPath;
         /// <summary> the full path to the maps folder </summary>
         public static string mapsLocationPath;
+        /// <summary> the full path to the map file (setting maps/map_file: a name in the maps folder)</summary>
+        public static string mapFile;
         /// <summary> the full path to the log files location </summary>
         public static string logsLocationPath;
         /// <summary> the full path to the default synonymes</summary>
@@ -80,6 +82,9 @@ namespace Support.config
                 ConfigurationRefreshRate = 10;
             // convert to milliseconds
             ConfigurationRefreshRate = ConfigurationRefreshRate * 1000;
+
+            // the map file loaded at start-up
+            mapFile = mapsLocationPath + configFile.GetSetting("maps/map_file", "baku_centre.xml");
 
             // fill with the DB connection strings (optional parameter)
             info_DBConnectionString = configFile.GetSetting("unit_info/dbConnectionString", "");

@@ -54,11 +54,11 @@ namespace Support.sup
             // Countries, Districts, Cities, Towns, Settlements, Villages, Health resorts
             if (type == (int)CategoryMap.POPULATED_PLACE)
             {
-                // Everything from the first "(" on is dropped, so "Quba (ancient)" becomes "Quba "
-                // and Trim later removes the space.
+                // Everything from the first "(" on is dropped, so "Quba (ancient)" becomes "Quba";
+                // the space before "(" goes too, or "Quba  city" would get two.
                 int mottoIndex = poiName.IndexOf("(");
                 if (mottoIndex != -1)
-                    poiName = poiName.Substring(0, mottoIndex);
+                    poiName = poiName.Substring(0, mottoIndex).TrimEnd();
 
                 switch (subtype)
                 {

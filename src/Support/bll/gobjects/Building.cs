@@ -31,32 +31,6 @@ namespace Support.bll.gobjects
         public int SizeY;
 
         /// <summary>
-        /// Реалзация шаблонного 
-        /// </summary>
-        public Building(int X, int Y, int SizeX, int SizeY, byte[] BinaryData)
-        {
-            this.X = X;
-            this.Y = Y;
-            this.SizeX = SizeX;
-            this.SizeY = SizeY;
-            Type = 0;
-
-            // Empty or null data yields a building with no image, not an error.
-            if ((BinaryData == null) || (BinaryData.Length == 0))
-                Image = null;
-            else
-            {
-                MemoryStream StreamToImage = new MemoryStream(BinaryData);
-
-                Image = new Bitmap(StreamToImage);
-            }
-
-            Name = null;
-            Storeys = -1;
-            points = null;
-        }
-
-        /// <summary>
         /// Реалзация гознаковых контуров зданий 
         /// </summary>
         public Building(byte[] BinaryData, int Type, int Storeys, string Name)
