@@ -6,7 +6,7 @@ namespace DGL.goparameters
     /// </summary>
     public class POIStateTypeSubtype
     {
-        public const byte KeyCount = 11;
+        const byte KeyCount = 11;
 
         bool[] On = new bool[KeyCount + 1];
 

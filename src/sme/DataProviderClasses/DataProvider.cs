@@ -68,8 +68,8 @@ namespace sme.DataProviderClasses
 
         /// <summary>
         /// What lies at a point given in metres (EPSG:3857) at a zoom (0 = not given, taken as
-        /// 17): the nearest POI shown at that zoom and the nearest road within 8 screen pixels,
-        /// and the footprint holding the point, in that order; none may be found.
+        /// 17): the nearest POI shown at that zoom within 8 screen pixels, the footprint holding
+        /// the point and the nearest road within 8 screen pixels, in that order, each if found.
         /// </summary>
         public object[] getinfo_WhatIsHere(double X, double Y, byte Zoom)
         {

@@ -14,12 +14,6 @@ namespace DGL.MCT.TMS
         {
             this.Figure = Figure;
             this.LType = LType;
-            SetBounds();
-        }
-
-        /// <summary> sets the bounding box around every point of Figure </summary>
-        public void SetBounds()
-        {
             XMin = YMin = int.MaxValue;
             XMax = YMax = int.MinValue;
             foreach (PointI32[] Ring in Figure)
