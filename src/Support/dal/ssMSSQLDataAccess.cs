@@ -955,7 +955,8 @@ namespace Support.dal
                     cmdAddReport.Connection.Close();
                 }
             }
-            if (rv != 1)
+            // The batch inserts two rows (report plus IP log), so success is any positive count.
+            if (rv <= 0)
             {
                 return false;
             }
