@@ -12,15 +12,15 @@ namespace Support.sup
     public class Stuff
     {
         /// <summary>
-        /// Distance is in metres: 850 gives "850 м."; from 1000 on it switches to kilometres with
-        /// one decimal, so 2345 gives "2.3 км." (the decimal mark follows the current culture).
+        /// Distance is in metres: 850 gives "850 m."; from 1000 on it switches to kilometres with
+        /// one decimal, so 2345 gives "2.3 km." (the decimal mark follows the current culture).
         /// </summary>
         public static string FormatDistanceToM_az(double Distance)
         {
             if (Distance < 1000.0)
-                return Distance.ToString("0") + " м.";
+                return Distance.ToString("0") + " m.";
             else
-                return (Distance / 1000.0).ToString("#.0") + " км.";
+                return (Distance / 1000.0).ToString("#.0") + " km.";
         }
 
         /// <summary>
@@ -38,9 +38,9 @@ namespace Support.sup
         public static string FormatDistanceToM_ru(double Distance)
         {
             if (Distance < 1000.0)
-                return Distance.ToString("0") + " m.";
+                return Distance.ToString("0") + " м.";
             else
-                return (Distance / 1000.0).ToString("#.0") + " km.";
+                return (Distance / 1000.0).ToString("#.0") + " км.";
         }
 
         /// <summary>

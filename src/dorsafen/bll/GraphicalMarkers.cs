@@ -1109,7 +1109,7 @@ namespace dorsafen.bll
                 {
                     if (Lng == Cultures.LNG_AZ)
                     {
-                        rrd.TotalDistance = "<span style='width: 824px;'>Ümumi məsafə : " + Stuff.FormatDistanceToM_az(RTotalLen);
+                        rrd.TotalDistance = "Ümumi məsafə : " + Stuff.FormatDistanceToM_az(RTotalLen);
                         rrd.TotalDuration = "Ümumi vaxt : " + Stuff.FormatTimeToM_az(Math.Ceiling(duration));
                     }
                     else if (Lng == Cultures.LNG_RU)
