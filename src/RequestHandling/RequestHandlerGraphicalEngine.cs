@@ -9,6 +9,7 @@ namespace RequestHandling
 	using System.Text;
 
 	using Support;
+	using config = Support.config;
 	using Support.bll;
 	using System.Security.Cryptography;
 	using System.Runtime.InteropServices;
