@@ -90,7 +90,8 @@ namespace Support.dal
         public abstract bool DeleteMyMapLine(int id, int userId, DateTime lastModified);
         /// <summary>
         /// The caller passes a key instead of a user id; status reports the access outcome
-        /// alongside the bool.
+        /// alongside the bool: 1 when the map may be viewed with that key (public, or shared and
+        /// the key matches), 0 when not. The map's values are given back in both cases.
         /// </summary>
         public abstract bool GetMyMapViewByID(int ID, string key, out int status, out string name, out string dsc, out int access, out DateTime lastModified, out List<int> pointIDs, out List<int> pointIcons, out List<double> pointXs, out List<double> pointYs, out List<string> pointNames, out List<int> lineIDs, out List<string> lineNames, out List<System.Drawing.Point[]> lineNodes);
         public abstract bool GetMyMapViewPointByID(int id, int mapId, out string name, out string description);

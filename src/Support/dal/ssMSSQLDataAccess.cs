@@ -1483,7 +1483,7 @@ namespace Support.dal
             List<Point> points = null;
             pointIDs = new List<int>(); pointIcons = new List<int>(); pointNames = new List<string>(); pointXs = new List<double>(); pointYs = new List<double>();
             lineIDs = new List<int>(); lineNames = new List<string>(); lineNodes = new List<Point[]>();
-            // Defaults returned when the map id and key do not match any row.
+            // Defaults returned when no map has this id.
             name = string.Empty; dsc = string.Empty; lastModified = DateTime.Now; access = -1; status = 0;
             lock (cmdGetMyMapViewByID)
             {
@@ -1495,13 +1495,11 @@ namespace Support.dal
                     SqlDataReader r = cmdGetMyMapViewByID.ExecuteReader();
                     if (r.Read())
                     {
-                        // The name is only filled when status is 0. For any other status it stays
-                        // empty, while the description, date, access and contents are still read.
+                        // status 1: the viewer may see the map (public, or shared and the key is
+                        // its key); 0: not. Everything is read either way, and the caller decides
+                        // from status what a viewer gets.
                         status = int.Parse(r["status"].ToString());
-                        if (status == 0)
-                        {
-                            name = r["name"].ToString();
-                        }
+                        name = r["name"].ToString();
                         dsc = r["description"].ToString();
                         lastModified = (DateTime)r["lastModified"];
                         access = int.Parse(r["access"].ToString());

@@ -9,6 +9,9 @@ using Support.dal;
 
 #endregion
 
+// UserMap is internal; the tests drive it directly.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("bwp_map.Tests")]
+
 namespace dorsafen.api.mymap {
 /// <summary>
 /// Cast to and from int for storage, so the numbers must stay as they are.
