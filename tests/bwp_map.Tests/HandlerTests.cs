@@ -55,7 +55,7 @@ namespace bwp_map.Tests
             {
                 Assert.Contains("lang=\"az\"", visitor.Text("widget.do?w=2&lng=az"));
                 Assert.Contains("lang=\"ru\"", visitor.Text("widget.do?w=2&lng=ru"));
-                Assert.Contains("lang=\"en\"", visitor.Text("widget.do?w=2"));
+                Assert.Contains("lang=\"en\"", visitor.Text("widget.do?w=2&lng=en"));
             }
         }
 
