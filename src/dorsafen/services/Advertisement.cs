@@ -154,12 +154,12 @@ namespace dorsafen.services
             }
 
             da = ssDataAccessManager.GetDataAccess();            
-            da.getAdsTextLink(catalogTabId, busTabId, mainTabId, kkTabId, selectedObjsTabId, routesTabId, out textLinkId, out href, out text, out extraText);
+            da.getAdsTextLink(catalogTabId, mainTabId, kkTabId, routesTabId, selectedObjsTabId, busTabId, out textLinkId, out href, out text, out extraText);
             textLinks = new AdsTextLinkItem[textLinkId.Count];
             for(int i = 0; i < textLinkId.Count; i++)
                 textLinks[i] = new AdsTextLinkItem(textLinkId[i], text[i], href[i], extraText[i]);
 
-            da.getAdsBanner(catalogTabId, busTabId, mainTabId, kkTabId, selectedObjsTabId, routesTabId, out bannerId, out fileType, out bannerHeight, out bannerWidth, out bannerLink);
+            da.getAdsBanner(catalogTabId, mainTabId, kkTabId, routesTabId, selectedObjsTabId, busTabId, out bannerId, out fileType, out bannerHeight, out bannerWidth, out bannerLink);
             banners = new AdsBannerItem[bannerId.Count];
             for(int i = 0; i < bannerId.Count; i++)
                 banners[i] = new AdsBannerItem(bannerId[i], fileType[i], bannerWidth[i], bannerHeight[i], bannerLink[i]);
