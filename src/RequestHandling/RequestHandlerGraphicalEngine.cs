@@ -665,7 +665,7 @@ namespace RequestHandling
             {
                 // The map centre is stored only when x, y and zoom are all non-zero; the value is
                 // clamped to the same window that "getmapcenter" accepts.
-                if (cX != 0 && cY != 0 && cZ != 0)
+                if (cX != 0 && cY != 0 && cZoom != 0)
                 {
                     if (cX < 44)
                         cX = 44;
