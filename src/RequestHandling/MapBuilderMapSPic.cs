@@ -1111,8 +1111,8 @@ namespace RequestHandling
 			for(; ((W >> Z) > bmpWidth || (H >> Z) > bmpHigh) && Z <= 18; Z++) { }
 
 			//To Mid
-			W >>= 1;
-			H >>= 1;
+			W = (MaxX - MinX) >> 1;
+			H = (MaxY - MinY) >> 1;
 
 			//Create Drawing Main Objects
 			bmp = new Bitmap(bmpWidth, bmpHigh, PixelFormat.Format24bppRgb);
@@ -1133,7 +1133,7 @@ namespace RequestHandling
 
 			// The picture size is converted back to level-18 units and halved, then the route's
 			// half extent is subtracted. The remainder is the padding added on each side. In the
-			// example, 800<<2=3200, half is 1600, and 1600-1600 leaves 0 padding horizontally.
+			// example, 800<<2=3200, half is 1600, and 1600-1500 leaves 100 padding horizontally.
 			bmpWidth <<= shiftzoomfactor;
 			bmpHigh <<= shiftzoomfactor;
 

@@ -146,7 +146,7 @@ namespace sme.CoordinatorClasses
                     if (Icon != null && !Icons.TryGetValue(Icon, out D.Image))
                     {
                         string Path = ssToolSettings.poiIconsPath + Icon;
-                        Icons[Icon] = D.Image = File.Exists(Path) ? Image.FromFile(Path) : null;
+                        Icons[Icon] = D.Image = File.Exists(Path) ? Image.FromStream(File.OpenRead(Path)) : null;
                     }
                     if (Attr(Show, "font") != null)
                     {

@@ -247,9 +247,11 @@ namespace dorsafen.dal.small
                 Bitmap b = new Bitmap(16, 16, PixelFormat.Format24bppRgb); Graphics g = Graphics.FromImage(b); g.Clear(Color.White);
                 if (File.Exists(p))
                 {
-                    // Image.FromFile keeps the file open while the image is in use. Load errors,
-                    // such as an invalid format, go to the caller and stop the loop part-way.
-                    Image i1 = Image.FromFile(p);
+                    // The file stays open while the image is in use. It is opened through a stream
+                    // because GDI+ opens a file name itself, without Mono's mapping of the
+                    // backslash path. Load errors, such as an invalid format, go to the caller and
+                    // stop the loop part-way.
+                    Image i1 = Image.FromStream(File.OpenRead(p));
                     // The cast assumes the file decodes to a raster bitmap. A metafile would throw
                     // InvalidCastException here.
                     b = (Bitmap)i1;
