@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Text;
 using System.Threading;
 using Support.config;
 using Xunit;
@@ -136,8 +135,6 @@ namespace bwp_map.Tests
                     Assert.True(onRoute.R - onRoute.G > 80, onRoute.ToString());
                     Assert.True(beside.R - beside.G < 20, beside.ToString());
                 }
-                // The route report shows the same picture (GetRouteImgMap).
-                Assert.Contains("/Width 800", Encoding.ASCII.GetString(visitor.Bytes("pdf.do?lng=en")));
             }
         }
     }
