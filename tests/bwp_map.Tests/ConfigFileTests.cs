@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using Support.config;
 using Xunit;
@@ -17,12 +18,30 @@ namespace bwp_map.Tests
         [Fact]
         public void SettingsFallBackToDefaults()
         {
-            var c = Load("<settings><a><n>12</n><f>1.5</f><s>text</s></a></settings>");
+            var c = Load("<settings><a><n>12</n><big>40000</big><f>1.5</f><s>text</s></a></settings>");
             Assert.Equal(12, c.GetSetting("a/n", 0));
+            Assert.Equal(40000, c.GetSetting("a/big", 0));
             Assert.Equal(1.5f, c.GetSetting("a/f", 0f));
             Assert.Equal("text", c.GetSetting("a/s", ""));
             Assert.Equal(7, c.GetSetting("a/missing", 7));
             Assert.Equal("d", new ConfigFile("/nonexistent.xml").GetSetting("a/s", "d"));
+        }
+
+        [Fact]
+        public void DecimalsReadWithEitherMarkUnderACommaCulture()
+        {
+            var c = Load("<settings><a><dot>1.5</dot><comma>2,5</comma></a></settings>");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(1.5f, c.GetSetting("a/dot", 0f));
+                Assert.Equal(2.5f, c.GetSetting("a/comma", 0f));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

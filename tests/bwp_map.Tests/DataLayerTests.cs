@@ -133,13 +133,19 @@ namespace bwp_map.Tests
         }
 
         [Fact]
-        public void SamplePOIThumbnailIsReturned()
+        public void SamplePOIThumbnailAndPictureAreReturned()
         {
             ssDataAccess dataAccess = ssDataAccessManager.GetDataAccess();
             byte[] thumbnail = dataAccess.GetPOIThumbnailBytes("a1b2c3d4-0000-4000-8000-000000000001");
             byte[] upperCase = dataAccess.GetPOIThumbnailBytes("A1B2C3D4-0000-4000-8000-000000000001");
             byte[] unknown = dataAccess.GetPOIThumbnailBytes("a1b2c3d4-0000-4000-8000-0000000000ff");
+            int[] pictureIds = dataAccess.GetPOIPictureIds("a1b2c3d4-0000-4000-8000-000000000001");
+            byte[] pictureById = dataAccess.GetPOIPictureBytes(pictureIds.Single());
+            byte[] pictureByPoint = dataAccess.GetPOIPictureBytes(49.8375, 40.3705);
             ssDataAccessManager.ReleaseDataAccess(dataAccess);
+
+            Assert.NotNull(pictureById);
+            Assert.Equal(pictureByPoint, pictureById);
 
             Assert.NotNull(thumbnail);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, thumbnail.Take(2));

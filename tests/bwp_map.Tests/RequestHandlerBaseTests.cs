@@ -43,6 +43,10 @@ namespace bwp_map.Tests
             Assert.Equal(22, cs);
             Assert.Equal(4, cz);
 
+            SetCoordinates(Context("cx=49,85&cy=40,37"), out cx, out cy, out cs, out cz);
+            Assert.Equal(49.85, cx, 6);
+            Assert.Equal(40.37, cy, 6);
+
             SetCoordinates(Context("cx=bad&cs=12&cz=2"), out cx, out cy, out cs, out cz);
             Assert.Equal(0, cx);
             Assert.Equal(4, cz);

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Drawing;
+using System.Globalization;
 
 namespace Support.config
 {
@@ -38,23 +39,24 @@ namespace Support.config
             float val_flt = defaultValue;
             try
             {
-                val_flt = Convert.ToSingle(value);
+                val_flt = float.Parse(value, NumberStyles.Float);
             }
             catch
             {
                 // The retries cover files written with either decimal mark under the current
-                // culture: "1.5" is tried as "1,5", then as "1.5" again.
+                // culture: "1.5" is tried as "1,5", then as "1.5" again. No attempt takes a group
+                // separator, so a mark the culture does not use as decimal fails over to the next.
                 value = value.Replace('.', ',');
                 try
                 {
-                    val_flt = Convert.ToSingle(value);
+                    val_flt = float.Parse(value, NumberStyles.Float);
                 }
                 catch
                 {
                     value = value.Replace(',', '.');
                     try
                     {
-                        val_flt = Convert.ToSingle(value);
+                        val_flt = float.Parse(value, NumberStyles.Float);
                     }
                     catch
                     {
@@ -139,9 +141,8 @@ namespace Support.config
 
         public Int32 GetSetting(string xPath, Int32 defaultValue)
         {
-            // The value is converted to Int16, so settings above 32767 throw OverflowException,
-            // and non-numeric text throws FormatException.
-            return Convert.ToInt16(GetSetting(xPath, Convert.ToString(defaultValue)));
+            // Non-numeric text throws FormatException.
+            return Convert.ToInt32(GetSetting(xPath, Convert.ToString(defaultValue)));
         }
 
         public void PutSetting(string xPath, Int32 value)

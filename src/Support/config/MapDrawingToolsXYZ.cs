@@ -47,8 +47,9 @@ public class MapDrawingToolsXYZ
     public Brush bTextFill;
     public Font fTextStyle;
     /// <summary>
-    /// Every child whose property matches is applied in order, so a later color or size node
-    /// overrides an earlier one. A "color" node may give hex or r, g, b with an optional a; a
+    /// Children without a property attribute, such as comments, are passed over. Every child
+    /// whose property matches is applied in order, so a later color or size node overrides an
+    /// earlier one. A "color" node may give hex or r, g, b with an optional a; a
     /// "size" node sets the width. A missing pen is created black with width 1 before the change.
     /// </summary>
     private void getProperty(ref Pen obj,XmlDocument xmldoc, string element,string property)
@@ -56,7 +57,7 @@ public class MapDrawingToolsXYZ
         XmlNodeList nodeList = xmldoc.GetElementsByTagName(element)[0].ChildNodes;
         foreach (XmlNode node in nodeList)
         {
-            if (node.Attributes["property"].Value == property)
+            if (node.Attributes?["property"]?.Value == property)
             {
                 if (node.Attributes["hex"] != null && node.Name == "color")
                 {
@@ -100,11 +101,11 @@ public class MapDrawingToolsXYZ
                 {
                     if (obj == null)
                     {
-                        obj = new Pen(Color.Black, Int16.Parse(node.Attributes["value"].Value));
+                        obj = new Pen(Color.Black, float.Parse(node.Attributes["value"].Value, System.Globalization.CultureInfo.InvariantCulture));
                     }
                     else
                     {
-                        obj.Width = Int16.Parse(node.Attributes["value"].Value);
+                        obj.Width = float.Parse(node.Attributes["value"].Value, System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
             }
@@ -119,7 +120,7 @@ public class MapDrawingToolsXYZ
         XmlNodeList nodeList = xmldoc.GetElementsByTagName(element)[0].ChildNodes;
         foreach (XmlNode node in nodeList)
         {
-            if (node.Attributes["property"].Value == property)
+            if (node.Attributes?["property"]?.Value == property)
             {
                 if (node.Attributes["hex"] != null && node.Name == "color")
                 {
@@ -221,8 +222,8 @@ public class MapDrawingToolsXYZ
                 getProperty(ref pRoadBorder[i][n], xmldoc, "road_level" + n.ToString(), "border");
                 getProperty(ref pRoadBorder[i][n], xmldoc, "road_level" + n.ToString(), "border_zoom" + i.ToString());
                 
-                // A border width of zero means the border is not drawn.
-                bRoadBorder[i][n] = pRoadBorder[i][n].Width == 0 ? false : true; 
+                // A missing border or a border width of zero means the border is not drawn.
+                bRoadBorder[i][n] = pRoadBorder[i][n] == null || pRoadBorder[i][n].Width == 0 ? false : true; 
             }
         }
 

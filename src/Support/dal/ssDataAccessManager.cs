@@ -75,9 +75,9 @@ namespace Support.dal
         }
         public static void ReleaseDataAccess(ssDataAccess DataAccess)
         {
-            // This locks the object itself rather than the pool array that GetDataAccess locks, so
-            // the increment and this decrement are not under the same lock.
-            lock (DataAccess)
+            // The pool array is locked, as in GetDataAccess, so the increment and this decrement
+            // are serialized.
+            lock (DataAccessObjects)
             {
                 // The counter never drops below zero, so an extra release does no harm.
                 if (DataAccess.ActiveClients > 0)

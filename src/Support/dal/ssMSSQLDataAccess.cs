@@ -227,8 +227,8 @@ namespace Support.dal
             cmdSearchByCoordinatesPOIs_ru = new SqlCommand();
             cmdSearchByCoordinatesPOIs_ru.Connection = new SqlConnection();
             cmdSearchByCoordinatesPOIs_ru.Connection.ConnectionString = ConnectionString;
-            cmdSearchByCoordinatesPOIs_ru.CommandText = "select [X], [Y], [Name_ru], [Street_ru] as [Street],[House],[Postal],[Phone],[Fax],[Email]  as [Name] " +
-                                                        "from [POI] where (@X-10000 < [X]) and ([X}] < @X+10000) and (@Y-10000 < [Y]) and ([Y] < @Y+10000)";
+            cmdSearchByCoordinatesPOIs_ru.CommandText = "select [X], [Y], [Name_ru] as [Name], [Street_ru] as [Street],[House],[Postal],[Phone],[Fax],[Email] " +
+                                                        "from [POI] where (@X-10000 < [X]) and ([X] < @X+10000) and (@Y-10000 < [Y]) and ([Y] < @Y+10000)";
             hAddParam(cmdSearchByCoordinatesPOIs_ru, "@X", SqlDbType.Int);
             hAddParam(cmdSearchByCoordinatesPOIs_ru, "@Y", SqlDbType.Int);
 
@@ -737,26 +737,32 @@ namespace Support.dal
                 // does not close the connection.
                 if (cmdBuildingIcons.Connection.State != ConnectionState.Open) cmdBuildingIcons.Connection.Open();
                 SqlDataReader sqlReader = cmdBuildingIcons.ExecuteReader();
-                while (sqlReader.Read())
+                try
                 {
-                    // Stored X/Y are integers scaled by 1024. For example, 2048 becomes 2.0 before
-                    // the point is passed to GlobilizePoint and then converted to zoom-18 pixel
-                    // coordinates.
-                    double x1024 = Convert.ToDouble(sqlReader[0] == null ? 0 : Convert.ToInt32(sqlReader[0])) / 1024;
-                    double y1024 = Convert.ToDouble(sqlReader[0] == null ? 0 : Convert.ToInt32(sqlReader[1])) / 1024;
-                    PointD pt = new PointD(x1024, y1024);
+                    while (sqlReader.Read())
+                    {
+                        // Stored X/Y are integers scaled by 1024. For example, 2048 becomes 2.0 before
+                        // the point is passed to GlobilizePoint and then converted to zoom-18 pixel
+                        // coordinates.
+                        double x1024 = Convert.ToDouble(sqlReader[0] == null ? 0 : Convert.ToInt32(sqlReader[0])) / 1024;
+                        double y1024 = Convert.ToDouble(sqlReader[0] == null ? 0 : Convert.ToInt32(sqlReader[1])) / 1024;
+                        PointD pt = new PointD(x1024, y1024);
 
-                    pt = p.GlobilizePoint(pt);
+                        pt = p.GlobilizePoint(pt);
 
-                    int x = 0, y = 0;
-                    TMS_Calculator.Project_Spherical_Mercator_Degree_To_Pixel(ref pt.X, ref pt.Y, ref x, ref y, 18);
+                        int x = 0, y = 0;
+                        TMS_Calculator.Project_Spherical_Mercator_Degree_To_Pixel(ref pt.X, ref pt.Y, ref x, ref y, 18);
 
-                    result.Add(new Building(x, y,
-                        sqlReader[2] == null ? 0 : Convert.ToInt32(sqlReader[2]),
-                        sqlReader[3] == null ? 0 : Convert.ToInt32(sqlReader[3]),
-                        (byte[])sqlReader[4]));
+                        result.Add(new Building(x, y,
+                            sqlReader[2] == null ? 0 : Convert.ToInt32(sqlReader[2]),
+                            sqlReader[3] == null ? 0 : Convert.ToInt32(sqlReader[3]),
+                            (byte[])sqlReader[4]));
+                    }
                 }
-                sqlReader.Close();
+                finally
+                {
+                    sqlReader.Close();
+                }
             }
 
             return result;
@@ -784,9 +790,15 @@ namespace Support.dal
                 cmdGetPictureBytes.Parameters["@PID"].Value = PID;
                 cmdGetPictureBytes.Parameters["@PType"].Value = PType;
                 cmdGetPictureBytes.Connection.Open();
-                // The cast yields null when no row matches.
-                result = (byte[])cmdGetPictureBytes.ExecuteScalar();
-                cmdGetPictureBytes.Connection.Close();
+                try
+                {
+                    // The cast yields null when no row matches.
+                    result = (byte[])cmdGetPictureBytes.ExecuteScalar();
+                }
+                finally
+                {
+                    cmdGetPictureBytes.Connection.Close();
+                }
             }
             return result;
         }
@@ -797,11 +809,15 @@ namespace Support.dal
             
             lock (cmdGetPOIPictureBytes) 
             { 
-                cmdGetPOIPictureBytes.Parameters["@ID_POI"].Value = ID; 
+                // The shared command searches a box, so the picture with this id (one of
+                // GetPOIPictureIds) is read by its own command on the same connection.
+                SqlCommand cmdGetPOIPictureByID = new SqlCommand("select [Picture] from [PoiPicture] where [ID] = @ID_POI", cmdGetPOIPictureBytes.Connection);
+                hAddParam(cmdGetPOIPictureByID, "@ID_POI", SqlDbType.Int);
+                cmdGetPOIPictureByID.Parameters["@ID_POI"].Value = ID; 
                 cmdGetPOIPictureBytes.Connection.Open();
                 try
                 {
-                    result = (byte[])cmdGetPOIPictureBytes.ExecuteScalar();
+                    result = (byte[])cmdGetPOIPictureByID.ExecuteScalar();
                 }
                 finally
                 {

@@ -18,10 +18,11 @@ namespace Support.sup
             {
                 return "";
             }
-            // Single quotes are escaped first. The double-quote pass adds no single quotes, so the
-            // order does not matter for the output. Backslashes already in the input are left as
-            // they are.
-            string S1 = S.Replace("'", "\\'");
+            // Backslashes are escaped first, so the escapes added for the quotes stay intact. The
+            // double-quote pass adds no single quotes, so the order of the quote passes does not
+            // matter for the output.
+            string S1 = S.Replace("\\", "\\\\");
+            S1 = S1.Replace("'", "\\'");
             S1 = S1.Replace("\"", "\\\"");
             return S1;
         }
@@ -39,8 +40,9 @@ namespace Support.sup
             try
             {
                 // The first attempt uses the current culture, so "1,5" parses directly where the
-                // comma is the decimal separator.
-                R = double.Parse(S);
+                // comma is the decimal separator. No attempt takes a group separator, so a mark the
+                // culture does not use as decimal fails over to the next attempt.
+                R = double.Parse(S, System.Globalization.NumberStyles.Float);
             }
             catch
             {
@@ -48,7 +50,7 @@ namespace Support.sup
                 S = S.Replace(',', '.');
                 try
                 {
-                    R = double.Parse(S);
+                    R = double.Parse(S, System.Globalization.NumberStyles.Float);
                 }
                 catch
                 {
@@ -56,7 +58,7 @@ namespace Support.sup
                     // only the comma is a decimal separator. A failure here goes to the caller,
                     // including for null input.
                     S = S.Replace('.', ',');
-                    R = double.Parse(S);
+                    R = double.Parse(S, System.Globalization.NumberStyles.Float);
                 }
             }
             return R;
@@ -76,16 +78,16 @@ namespace Support.sup
 
             try
             {
-                R = double.Parse(S);
+                R = double.Parse(S, System.Globalization.NumberStyles.Float);
             }
             catch
             {
                 // The fallbacks run in the same order as in String2DoubleEx: current culture, then
-                // dots, then commas.
-                S = S.Replace(',', '.');
+                // dots, then commas. Null stays null and fails the parses below.
+                S = S?.Replace(',', '.');
                 try
                 {
-                    R = double.Parse(S);
+                    R = double.Parse(S, System.Globalization.NumberStyles.Float);
                 }
                 catch
                 {
@@ -94,7 +96,7 @@ namespace Support.sup
                     try
                     {
                         S = S.Replace('.', ',');
-                        R = double.Parse(S);
+                        R = double.Parse(S, System.Globalization.NumberStyles.Float);
                     }
                     catch
                     {

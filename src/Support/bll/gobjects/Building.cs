@@ -98,15 +98,15 @@ namespace Support.bll.gobjects
             foreach (Point[] p in points)
                 foreach (Point pp in p)
                 {
-                    // Each coordinate is truncated to whole units of 1024 before summing. The
-                    // query X, Y subtracted below is not divided.
+                    // Each coordinate is truncated to whole units of 1024 before summing, and
+                    // the query X, Y subtracted below is put in the same units.
                     dXX += pp.X / 1024;
                     dYY += pp.Y / 1024;
                     PointCount++;
                 }
             // With no points, PointCount is 0 and the division gives NaN or infinity.
-            dXX = dXX / PointCount - X;
-            dYY = dYY / PointCount - Y;
+            dXX = dXX / PointCount - X / 1024;
+            dYY = dYY / PointCount - Y / 1024;
 
             return dXX * dXX + dYY * dYY;
         }
