@@ -643,8 +643,8 @@ namespace RequestHandling
                 if (isSet1)
                 {
                     context.Response.Write("var IsStartFlagSet = true;" + Environment.NewLine);
-                    context.Response.Write("var markersStartFlag_lon = " + fX + "/10;" + Environment.NewLine);
-                    context.Response.Write("var markersStartFlag_lat = " + fY + "/10;" + Environment.NewLine);
+                    context.Response.Write("var markersStartFlag_lon = " + fX.ToString().Replace(',', '.') + "/10;" + Environment.NewLine);
+                    context.Response.Write("var markersStartFlag_lat = " + fY.ToString().Replace(',', '.') + "/10;" + Environment.NewLine);
                 }
                 else
                 {
@@ -653,8 +653,8 @@ namespace RequestHandling
                 if (isSet2)
                 {
                     context.Response.Write("var IsFinishFlagSet = true;" + Environment.NewLine);
-                    context.Response.Write("var markersFinishFlag_lon = " + sX + "/10;" + Environment.NewLine);
-                    context.Response.Write("var markersFinishFlag_lat = " + sY + "/10;" + Environment.NewLine);
+                    context.Response.Write("var markersFinishFlag_lon = " + sX.ToString().Replace(',', '.') + "/10;" + Environment.NewLine);
+                    context.Response.Write("var markersFinishFlag_lat = " + sY.ToString().Replace(',', '.') + "/10;" + Environment.NewLine);
                 }
                 else
                 {

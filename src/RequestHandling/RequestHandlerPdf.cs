@@ -67,7 +67,7 @@ namespace RequestHandling
             //absolute virtual path..
             var VirtPath = context.Request.Url.GetLeftPart(UriPartial.Path);
             // Keeps the URL up to and including the last slash, so it ends in "/" before
-            // "/mapspic.do" is added.
+            // "mapspic.do" is added.
             VirtPath = VirtPath.Substring(0, VirtPath.LastIndexOf("/") + 1);
             // Identity-H encoding lets this one font show Azerbaijani, Cyrillic and Latin text.
             Font helevaticalBold = FontFactory.GetFont(Support.config.ssToolSettings.pdfFontPath, "Identity-H", 13);
@@ -114,15 +114,15 @@ namespace RequestHandling
                         // The map picture is fetched over HTTP from this same site; commas in the
                         // coordinates become dots so a comma-decimal culture still gives valid
                         // numbers.
-                        rplogo = Image.GetInstance(VirtPath + "/mapspic.do?cm=getpic&lng=az&cx=" + rp.X.ToString().Replace(",", ".") + "&cy=" + rp.Y.ToString().Replace(",", ".") + "&cs=12&w=600&h=300&dr=img.jpg");
+                        rplogo = Image.GetInstance(VirtPath + "mapspic.do?cm=getpic&lng=az&cx=" + rp.X.ToString().Replace(",", ".") + "&cy=" + rp.Y.ToString().Replace(",", ".") + "&cs=12&w=600&h=300&dr=img.jpg");
                     }
                     else if (CurrentLanguage == Cultures.Russian)
                     {
-                        rplogo = Image.GetInstance(VirtPath + "/mapspic.do?cm=getpic&lng=ru&cx=" + rp.X.ToString().Replace(",", ".") + "&cy=" + rp.Y.ToString().Replace(",", ".") + "&cs=12&w=600&h=300&dr=img.jpg");
+                        rplogo = Image.GetInstance(VirtPath + "mapspic.do?cm=getpic&lng=ru&cx=" + rp.X.ToString().Replace(",", ".") + "&cy=" + rp.Y.ToString().Replace(",", ".") + "&cs=12&w=600&h=300&dr=img.jpg");
                     }
                     else
                     {
-                        rplogo = Image.GetInstance(VirtPath + "/mapspic.do?cm=getpic&lng=en&cx=" + rp.X.ToString().Replace(",", ".") + "&cy=" + rp.Y.ToString().Replace(",", ".") + "&cs=12&w=600&h=300&dr=img.jpg");
+                        rplogo = Image.GetInstance(VirtPath + "mapspic.do?cm=getpic&lng=en&cx=" + rp.X.ToString().Replace(",", ".") + "&cy=" + rp.Y.ToString().Replace(",", ".") + "&cs=12&w=600&h=300&dr=img.jpg");
                     }
                     rplogo.SpacingAfter = 10;
                     doc.Add(rplogo);

@@ -41,8 +41,8 @@ public sealed class RequestHandlerWidget : RequestHandlerBase, IHttpHandler, IRe
         {
             // Bounds start inverted so the first point found sets all four; if no point is found
             // they stay at the extremes and are written out as such.
-            double xmin = double.MaxValue, xmax = double.MinValue;
-            double ymin = double.MaxValue, ymax = double.MinValue;
+            double xmin = int.MaxValue, xmax = int.MinValue;
+            double ymin = int.MaxValue, ymax = int.MinValue;
             StringBuilder content = new StringBuilder();
 
             // Without an "objs" parameter the response is left empty rather than an empty list.
@@ -58,15 +58,14 @@ public sealed class RequestHandlerWidget : RequestHandlerBase, IHttpHandler, IRe
             for (int i = 0; (i < items.Length) && (i < 21); i++ )
             {
                 
+                Guid guid;
+                if (items[i].Length != 32 || !Guid.TryParse(items[i], out guid)) continue;
+                DGL.MCT.TMS.POI poi = sme.DataProviderClasses.DataProvider.TMS_Store.Collection_POIs.Get_DataByID(guid); 
+                
+                if (poi == null) continue;
                 // A comma is written before every item after the first one that produced output,
                 // so skipped ids leave no empty entry in the list.
                 if (!first) content.Append(",");
-                // Resetting first keeps the state of "nothing written yet" when an id is skipped,
-                // so no leading comma appears.
-                if (items[i].Length != 32) { first = true; continue; }
-                DGL.MCT.TMS.POI poi = sme.DataProviderClasses.DataProvider.TMS_Store.Collection_POIs.Get_DataByID(new Guid(items[i])); 
-                
-                if (poi == null) { first = true; continue; }
 
                 double y10 = 0, x10 = 0;
 

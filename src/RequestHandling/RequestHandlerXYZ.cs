@@ -16,11 +16,17 @@ namespace RequestHandling
             MapBuilderXYZ MapBuilder = MapBuilderManagerXYZ.GetMapBuilder();
             // The lock is needed because round-robin hands the same builder to requests running at
             // once.
-            lock (MapBuilder)
+            try
             {
-                MapBuilder.BuildMap(context);
+                lock (MapBuilder)
+                {
+                    MapBuilder.BuildMap(context);
+                }
             }
-            MapBuilderManagerXYZ.ReleaseDataAccess(MapBuilder);
+            finally
+            {
+                MapBuilderManagerXYZ.ReleaseDataAccess(MapBuilder);
+            }
         }
 
         public bool IsReusable

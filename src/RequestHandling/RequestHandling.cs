@@ -31,7 +31,8 @@ namespace RequestHandling
                 context.Response.Cache.SetCacheability(HttpCacheability.NoCache);
                 // Output is not buffered, so image bytes go to the client as they are written.
                 context.Response.BufferOutput = false;                
-                Extra.CCaptcha.getImage(texture).Save(context.Response.OutputStream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                using (System.Drawing.Image captcha = Extra.CCaptcha.getImage(texture))
+                    captcha.Save(context.Response.OutputStream, System.Drawing.Imaging.ImageFormat.Jpeg);
 			}
 		}
 
@@ -55,14 +56,18 @@ namespace RequestHandling
             WebCoordinator.StartWebRequest(dorsafen.StatRelatedMethods.BaseMapBoth);
             MapBuilderMapSPic oBuilder = MapBuilderManagerMapSPic.GetMapBuilder();
             // A builder may be handed to several requests at once, so BuildMap runs under the
-            // builder's own lock.
-            lock (oBuilder)
+            // builder's own lock. The builder is released even when BuildMap throws.
+            try
             {
-                oBuilder.BuildMap(context);
+                lock (oBuilder)
+                {
+                    oBuilder.BuildMap(context);
+                }
             }
-            // This is not in a finally block, so if BuildMap throws, the builder's ActiveClients
-            // count is never decremented.
-            MapBuilderManagerMapSPic.ReleaseDataAccess(oBuilder);
+            finally
+            {
+                MapBuilderManagerMapSPic.ReleaseDataAccess(oBuilder);
+            }
         }
 
         public bool IsReusable
@@ -141,12 +146,11 @@ namespace RequestHandling
         }
 
         /// <summary>
-        /// The count is updated under the builder's lock, while GetMapBuilder increments it under
-        /// the pool array's lock. The two updates are not serialized against each other.
+        /// The count is updated under the pool array's lock, as GetMapBuilder increments it.
         /// </summary>
         public static void ReleaseDataAccess(MapBuilderMapSPic MapBuilder)
         {
-            lock (MapBuilder)
+            lock (MapBuilderObjects)
             {
                 // Never goes below zero, so an extra release call does no harm.
                 if (MapBuilder.ActiveClients > 0)

@@ -33,9 +33,15 @@ namespace RequestHandling
                 String poiID = poiIDparamList[0];
 
                 ssDataAccess dla = ssDataAccessManager.GetDataAccess();
-                byte[] data = dla.GetPOIThumbnailBytes(poiID);
-
-                ssDataAccessManager.ReleaseDataAccess(dla);
+                byte[] data;
+                try
+                {
+                    data = dla.GetPOIThumbnailBytes(poiID);
+                }
+                finally
+                {
+                    ssDataAccessManager.ReleaseDataAccess(dla);
+                }
 
 
                 // send the response back
@@ -72,8 +78,15 @@ namespace RequestHandling
                 byte[] data;
                 string mimeType;
                 ssDataAccess dla = ssDataAccessManager.GetDataAccess();
-                bool ret = dla.getAdsFile(adsId, adsType, out data, out mimeType);
-                ssDataAccessManager.ReleaseDataAccess(dla);
+                bool ret;
+                try
+                {
+                    ret = dla.getAdsFile(adsId, adsType, out data, out mimeType);
+                }
+                finally
+                {
+                    ssDataAccessManager.ReleaseDataAccess(dla);
+                }
 
                 if (ret)
                 {
