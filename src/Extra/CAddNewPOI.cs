@@ -40,15 +40,19 @@ namespace Extra
 			bool res = false;
 			Support.dal.ssDataAccess oDataAccess = Support.dal.ssDataAccessManager.GetDataAccess();
 
-			// A zero value for either coordinate counts as no location, so the point is saved
-			// without coordinates.
-			if (_x == 0 || _y == 0)
-				res = oDataAccess.AddNewPOI(_name, _description, _address, _contactInfo);
-			else
-				res = oDataAccess.AddNewPOI(_x, _y, _name, _description, _address, _contactInfo);
-
-			// The data access object is not released if AddNewPOI throws.
-			Support.dal.ssDataAccessManager.ReleaseDataAccess(oDataAccess);
+			try
+			{
+				// A zero value for either coordinate counts as no location, so the point is saved
+				// without coordinates.
+				if (_x == 0 || _y == 0)
+					res = oDataAccess.AddNewPOI(_name, _description, _address, _contactInfo);
+				else
+					res = oDataAccess.AddNewPOI(_x, _y, _name, _description, _address, _contactInfo);
+			}
+			finally
+			{
+				Support.dal.ssDataAccessManager.ReleaseDataAccess(oDataAccess);
+			}
             return res;
         }
 

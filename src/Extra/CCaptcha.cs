@@ -76,7 +76,8 @@ namespace Extra
                 int x2 = rn.Next(bitmap.Width);
                 int y1 = rn.Next(bitmap.Height);
                 int y2 = rn.Next(bitmap.Height);
-                g.DrawLine(new Pen(Color.Silver), x1, y1, x2, y2);
+                using (Pen pen = new Pen(Color.Silver))
+                    g.DrawLine(pen, x1, y1, x2, y2);
             }
 
             Font font = new Font("Times new roman", 14, FontStyle.Regular);
@@ -86,6 +87,8 @@ namespace Extra
             // The point 60,20 is the centre of the 120 by 40 bitmap, and the format centres the
             // text on it.
             g.DrawString(value, font, brush, (float)60, (float)20, format);
+            font.Dispose();
+            brush.Dispose();
 
             for (int i = 0; i < 100; i++)
             {
@@ -95,7 +98,9 @@ namespace Extra
             }
 
             //verification code with a silver border.
-            g.DrawRectangle(new Pen(Color.Silver), 0, 0, bitmap.Width - 1, bitmap.Height - 1);
+            using (Pen pen = new Pen(Color.Silver))
+                g.DrawRectangle(pen, 0, 0, bitmap.Width - 1, bitmap.Height - 1);
+            g.Dispose();
 
             return bitmap;
         }

@@ -46,10 +46,15 @@ namespace Extra
         public bool SaveToDB()
         {
             ssDataAccess dataAccess = ssDataAccessManager.GetDataAccess();
-            bool flag1 = dataAccess.AddFeedback(this._id, this._ip, this._name, this._email, this._msg, this._date);
-            // The access object is released only after a normal return; an exception from
-            // AddFeedback skips the release.
-            ssDataAccessManager.ReleaseDataAccess(dataAccess);
+            bool flag1;
+            try
+            {
+                flag1 = dataAccess.AddFeedback(this._id, this._ip, this._name, this._email, this._msg, this._date);
+            }
+            finally
+            {
+                ssDataAccessManager.ReleaseDataAccess(dataAccess);
+            }
             return flag1;
         }
         private void CheckIP()
@@ -57,8 +62,15 @@ namespace Extra
             try
             {
                 ssDataAccess dataAccess = ssDataAccessManager.GetDataAccess();
-                int i = dataAccess.GetReportIPCount(this._ip);
-                ssDataAccessManager.ReleaseDataAccess(dataAccess);
+                int i;
+                try
+                {
+                    i = dataAccess.GetReportIPCount(this._ip);
+                }
+                finally
+                {
+                    ssDataAccessManager.ReleaseDataAccess(dataAccess);
+                }
                 if (i < MAX_IP)
                 {
                     this._error = ErrorType.NoError;

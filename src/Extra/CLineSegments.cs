@@ -3,8 +3,8 @@ using System.Drawing;
 namespace Extra
 {
    /// <summary>
-   /// The span of a placed label, with the right end moved by 5 pixels to widen the gap for
-   /// crossing tests.
+   /// The span of a placed label, with both ends moved 5 pixels inward along X to widen the gap
+   /// for crossing tests.
    /// </summary>
    public class CLineSegments
     {
@@ -25,17 +25,17 @@ namespace Extra
         {
             if (start.X < end.X)
             {
-                _end.Y =(int) end.Y - 5;
+                _end.X =(int) end.X - 5;
                 _start.X = (int) start.X + 5;
                 _start.Y = (int) start.Y;
-                _end.X = (int) end.X;
+                _end.Y = (int) end.Y;
             }
             else
             {
-                _end.Y = (int)end.Y + 5;
+                _end.X = (int)end.X + 5;
                 _start.X = (int)start.X - 5;
                 _start.Y = (int)start.Y;
-                _end.X = (int)end.X;
+                _end.Y = (int)end.Y;
             }
         }
     }

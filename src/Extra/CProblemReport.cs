@@ -112,8 +112,15 @@ namespace Extra
             // insert report into DB
             ssDataAccess dla = ssDataAccessManager.GetDataAccess();
             // Error is not updated here; a failed insert shows only in the return value.
-            bool ret = dla.AddProblemReport(_ip, _message, _x, _y, _date);
-            ssDataAccessManager.ReleaseDataAccess(dla);
+            bool ret;
+            try
+            {
+                ret = dla.AddProblemReport(_ip, _message, _x, _y, _date);
+            }
+            finally
+            {
+                ssDataAccessManager.ReleaseDataAccess(dla);
+            }
 
             return ret;
         }
@@ -125,8 +132,15 @@ namespace Extra
             DateTime date;
 
             ssDataAccess dla = ssDataAccessManager.GetDataAccess();
-            bool ret = dla.GetProblemReportByID(id, out ip, out message, out x, out y, out date);
-            ssDataAccessManager.ReleaseDataAccess(dla);
+            bool ret;
+            try
+            {
+                ret = dla.GetProblemReportByID(id, out ip, out message, out x, out y, out date);
+            }
+            finally
+            {
+                ssDataAccessManager.ReleaseDataAccess(dla);
+            }
 
             // On failure the fields keep their previous values.
             if (ret)
@@ -149,9 +163,15 @@ namespace Extra
             {
                 // count reports from the input IP
                 ssDataAccess dla = ssDataAccessManager.GetDataAccess();
-                int ipCount = dla.GetReportIPCount(_ip);
-                // If the count query throws, the data-access object is never released.
-                ssDataAccessManager.ReleaseDataAccess(dla);
+                int ipCount;
+                try
+                {
+                    ipCount = dla.GetReportIPCount(_ip);
+                }
+                finally
+                {
+                    ssDataAccessManager.ReleaseDataAccess(dla);
+                }
 
                 if (ipCount < MAX_IP)
                     _error = ErrorType.NoError;

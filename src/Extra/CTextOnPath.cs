@@ -213,6 +213,9 @@ public class CTextOnPath
             {
                 _previousAngle = _angles[0];
                 int k = 1;
+                // A single letter never enters the loop below, so it is drawn here.
+                if (_angles.Count == 1)
+                    DrawRotatedText(_textTop, 1, isForward);
                 for (int j = 1; j < _angles.Count; j++)
                 {
                     if (Math.Abs(_previousAngle - _angles[j]) < _breakingRate)
@@ -305,6 +308,7 @@ public class CTextOnPath
                                                     _textfont, layoutRect, _stringFormat);
                _letterWidths.Add((float)Math.Round((double)(_stringRegions[0].GetBounds(_g).Right - _posFix)));
                _posFix = (float) Math.Round((double) (_stringRegions[0].GetBounds(_g).Right));
+               _stringRegions[0].Dispose();
            }
            else
            {
@@ -320,6 +324,8 @@ public class CTextOnPath
         Region[] _stringRegions1 = _g.MeasureCharacterRanges(_textTop,
                                              _textfont, layoutRect, _stringFormat);
         _maxWidthText = (int)Math.Round((double) _stringRegions1[0].GetBounds(_g).Right);
+        _stringRegions1[0].Dispose();
+        _stringFormat.Dispose();
     }
     
     /// <summary>
@@ -347,41 +353,42 @@ public class CTextOnPath
     {
         if (text != "")
         {
-            GraphicsPath textPath = new GraphicsPath();
-
-            StringFormat _stringFormat = new StringFormat();
-            _stringFormat.Alignment = StringAlignment.Near;
-            _stringFormat.LineAlignment = StringAlignment.Center;
-
-            var length = text.Length;
-
-            float a = 0;
-            int i;
-            for (i = 0; i < length; i++)
+            using (GraphicsPath textPath = new GraphicsPath())
+            using (StringFormat _stringFormat = new StringFormat())
             {
-                // The piece is rotated by the average angle of its letters.
-                a += _angles[position - length + i];    
+                _stringFormat.Alignment = StringAlignment.Near;
+                _stringFormat.LineAlignment = StringAlignment.Center;
+
+                var length = text.Length;
+
+                float a = 0;
+                int i;
+                for (i = 0; i < length; i++)
+                {
+                    // The piece is rotated by the average angle of its letters.
+                    a += _angles[position - length + i];    
+                }
+                a /= length;
+            
+                var p = _points[_centralPoints[position - length]];
+            
+                PointF pp;
+                pp = new PointF(p.X, p.Y);
+
+                textPath.AddString(text, _textfont.FontFamily,
+                                   ((int) _textfont.Style),
+                                   _textfont.Size, new Point ( (int) pp.X, (int) pp.Y+1),
+                                   _stringFormat);
+            
+                Matrix m = new Matrix();
+                m.RotateAt(isForward ? a : a + 180, pp);
+
+                textPath.Transform(m);
+                m.Dispose();
+            
+                _g.DrawPath(_textBorder, textPath);
+                _g.FillPath(_textFill, textPath);
             }
-            a /= length;
-            
-            var p = _points[_centralPoints[position - length]];
-            
-            PointF pp;
-            pp = new PointF(p.X, p.Y);
-
-            textPath.AddString(text, _textfont.FontFamily,
-                               ((int) _textfont.Style),
-                               _textfont.Size, new Point ( (int) pp.X, (int) pp.Y+1),
-                               _stringFormat);
-            
-            Matrix m = new Matrix();
-            m.RotateAt(isForward ? a : a + 180, pp);
-
-            textPath.Transform(m);
-            
-            _g.DrawPath(_textBorder, textPath);
-            _g.FillPath(_textFill, textPath);
-            textPath.Dispose();
         }
     }
     
