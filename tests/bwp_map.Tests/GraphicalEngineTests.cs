@@ -1,3 +1,5 @@
+using System.IO;
+using Support.config;
 using Xunit;
 
 namespace bwp_map.Tests
@@ -12,6 +14,7 @@ namespace bwp_map.Tests
         const string Bank = "cx=5547919&cy=4920134", Metro = "cx=5548108&cy=4919389", House20OfHajibeyov = "cx=5547907&cy=4919637",
             NizamiStreet = "cx=5547662&cy=4920222", NizamiAtHajibeyov = "cx=5547829&cy=4920222", NeftchilarAtHajibeyov = "cx=5547829&cy=4919345",
             HajibeyovStreet = "cx=5547829&cy=4919564", TaghiyevStreet = "cx=5547996&cy=4919783";
+        static readonly string DisplaySettings = ssToolSettings.configurationPath + "display_poi.xml";
 
         static string Engine(Site visitor, string query)
         {
@@ -117,6 +120,18 @@ namespace bwp_map.Tests
             using (var visitor = new Site())
             {
                 Assert.Contains("{id:257,icon:'poi_mgis_0000257.png'}", Engine(visitor, "cm=getpoiicons"));
+                // A subtype with no display record, or one opening with a comment, is left out of the icons.
+                string settings = File.ReadAllText(DisplaySettings);
+                try
+                {
+                    File.WriteAllText(DisplaySettings, settings.Replace("<settings>",
+                        "<settings><poi_type value=\"99\" key=\"0\"><poi_subtype value=\"1\"/><poi_subtype value=\"2\"><!-- none --></poi_subtype></poi_type>"));
+                    Assert.StartsWith("[{id:257,icon:'poi_mgis_0000257.png'}", Engine(visitor, "cm=getpoiicons"));
+                }
+                finally
+                {
+                    File.WriteAllText(DisplaySettings, settings);
+                }
                 // Every layer is off, so of the seven sample POIs in the box only the default ones (bank, metro) come.
                 Assert.Equal("[{id:1,x:5547918,y:4920133,type:7682},{id:2,x:5548107,y:4919389,type:2306}]",
                     Engine(visitor, "cm=getpois&l=5547400&b=4919200&r=5548300&t=4920300&z=17&val=0&id="));

@@ -21,9 +21,10 @@ namespace dorsafen.services
 
             foreach (XmlNode N in XL)
             {
-                // The icon is taken from the first child node only; a subtype with no children
-                // throws here.
-                XmlAttribute Icon = N.ChildNodes[0].Attributes["icon"];
+                // The icon is taken from the first child node only; a subtype with no children, or
+                // whose first child is not an element (a comment or text), is skipped.
+                XmlNode First = N.FirstChild;
+                XmlAttribute Icon = First != null && First.Attributes != null ? First.Attributes["icon"] : null;
                 XmlAttribute Value = N.Attributes["value"];
                 XmlAttribute TypeValue = N.ParentNode.Attributes["value"];
 
