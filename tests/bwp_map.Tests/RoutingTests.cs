@@ -132,8 +132,11 @@ namespace bwp_map.Tests
             Assert.Contains("Повернуть: улица Низами - улица Узеира Гаджибекова", ru);
             Assert.Contains("Turn: Nizami Street - Uzeyir Hajibeyov Street", en);
             Assert.Contains("Go: (668 m.) Uzeyir Hajibeyov Street", en);
-            Assert.StartsWith("<h4>Ümumi məsafə : " + Total + " m.<br/>", az);
-            Assert.StartsWith("<h4>Общая длина : " + Total + " м.<br/>", ru);
+            // Each road's time counts, the one turned onto too: Hajibeyov Street's 668 m at 15 km/h take 2.7 minutes.
+            Assert.StartsWith("<h4>Ümumi məsafə : " + Total + " m.<br/>Ümumi vaxt : 3 dəq.", az);
+            Assert.StartsWith("<h4>Общая длина : " + Total + " м.<br/>Время в пути : 3 мин.", ru);
+            Assert.StartsWith("<h4>Total Length : " + Total + " m.<br/>Travel time : 3 min.", en);
+            Assert.Equal("Travel time : 3 min. (For ideal traffic condition)", gm.routeDoc_2_PDF(Cultures.EN, true).TotalDuration);
         }
 
         [Fact]

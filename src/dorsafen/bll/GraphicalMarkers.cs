@@ -637,6 +637,10 @@ namespace dorsafen.bll
                             RTotalLen += Length;
                             Length = road.Length;
                             prev = road;
+                            if (duration != -1 && road.Speed > 0)
+                            {
+                                duration += road.Length / (road.Speed * 16.7);
+                            }
                         }
 
                     }
@@ -707,6 +711,10 @@ namespace dorsafen.bll
                 NN++;
                 RTotalLen += Length;
                 Length = Route.FinishTrackLength;
+                if (duration != -1 && Route.FinishRoad.Speed > 0)
+                {
+                    duration += Route.FinishTrackLength / (Route.FinishRoad.Speed * 16.7);
+                }
                 if (Lng == Cultures.LNG_AZ)
                 {
                     start = (Route.FinishRoad.AddressLocator.Street == null ? "" : Route.FinishRoad.AddressLocator.Street.Name_az);
@@ -946,6 +954,10 @@ namespace dorsafen.bll
                             RTotalLen += Length;
                             Length = road.Length;
                             prev = road;
+                            if (duration != -1 && road.Speed > 0)
+                            {
+                                duration += road.Length / (road.Speed * 16.7);
+                            }
                         }
 
                     }
@@ -1013,6 +1025,10 @@ namespace dorsafen.bll
                 NN++;
                 RTotalLen += Length;
                 Length = Route.FinishTrackLength;
+                if (duration != -1 && Route.FinishRoad.Speed > 0)
+                {
+                    duration += Route.FinishTrackLength / (Route.FinishRoad.Speed * 16.7);
+                }
                 if (Lng == Cultures.LNG_AZ)
                 {
                     start = (Route.FinishRoad.AddressLocator.Street == null ? "" : Route.FinishRoad.AddressLocator.Street.Name_az);
@@ -1253,6 +1269,10 @@ namespace dorsafen.bll
                             RTotalLen += Length;
                             Length = road.Length;
                             prev = road;
+                            if (duration != -1 && road.Speed > 0)
+                            {
+                                duration += road.Length / (road.Speed * 16.7);
+                            }
                         }
 
                     }
@@ -1322,6 +1342,10 @@ namespace dorsafen.bll
                 NN++;
                 RTotalLen += Length;
                 Length = Route.FinishTrackLength;
+                if (duration != -1 && Route.FinishRoad.Speed > 0)
+                {
+                    duration += Route.FinishTrackLength / (Route.FinishRoad.Speed * 16.7);
+                }
                 if (Lng == Cultures.LNG_AZ)
                 {
                     start = (Route.FinishRoad.AddressLocator.Street == null ? "" : Route.FinishRoad.AddressLocator.Street.Name_az);
