@@ -2,19 +2,33 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Reflection;
 using dorsafen.services;
 using dorsafen.sup;
+using Support.dal;
 using Xunit;
 
 namespace bwp_map.Tests
 {
+    /// <summary> The data layer's pool is counted here, so no other test may take from it meanwhile </summary>
+    [CollectionDefinition("data access pool", DisableParallelization = true)]
+    public class DataAccessPoolCollection { }
+
     /// <summary>
     /// News and keyword cloud (J13) and advertising (J14, J6 ad file) through CNews, CKeywordCloud,
     /// Advertisement and the procedures of db/bwp_portal.news_ads.sql.
     /// </summary>
+    [Collection("data access pool")]
     public class NewsAndAdvertisingTests
     {
         const string Bank = "a1b2c3d4-0000-4000-8000-000000000001";
+
+        /// <summary> the data access objects taken from the pool and not given back </summary>
+        static int InUse()
+        {
+            var pool = (ssDataAccess[])typeof(ssDataAccessManager).GetField("DataAccessObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return pool.Sum(d => d.ActiveClients);
+        }
 
         public NewsAndAdvertisingTests()
         {
@@ -75,6 +89,7 @@ namespace bwp_map.Tests
             Assert.Contains(Advertisement.CatalogFlag, f => f.AdsId == id && f.POIId == new Guid(Bank));
             Assert.Contains(Advertisement.CatalogTypes, c => c[0] == "40" && c.Contains(Bank));
 
+            int inUse = InUse();
             foreach (var read in new[] { new Advertisement(Bank), new Advertisement(id) })
             {
                 Assert.Equal(id, read.Id);
@@ -86,6 +101,7 @@ namespace bwp_map.Tests
                 Assert.True(read.LeftPanelTextLink.IsInMainTab && !read.LeftPanelTextLink.IsInBusTab);
                 Assert.Equal(120, read.LeftPanelBanner.Width);
             }
+            Assert.Equal(inUse, InUse());
 
             // The text link is on the main tabs (8 to 11), the banner on the bus tab (1), neither on routes (5).
             AdsTextLinkItem[] links;

@@ -355,6 +355,7 @@ namespace dorsafen.services
                     }
                 }
             }
+            ssDataAccessManager.ReleaseDataAccess(da);
         }
 
         #endregion
