@@ -31,11 +31,18 @@ namespace dorsafen
 
             Coordinator.do_map_load_map_file();
 
-            // The pool must be initialized above before this; a null here would throw on the next
-            // line.
+            // The pool must be initialized above before this; a null here would throw when the
+            // buildings are read.
             ssDataAccess DataAccess = ssDataAccessManager.GetDataAccess();
-            List<Building> ML = DataAccess.GetAllBuildings();
-            ssDataAccessManager.ReleaseDataAccess(DataAccess);
+            List<Building> ML;
+            try
+            {
+                ML = DataAccess.GetAllBuildings();
+            }
+            finally
+            {
+                ssDataAccessManager.ReleaseDataAccess(DataAccess);
+            }
 
             DataProvider.TMS_Store.Collection_Buildings_3D.AddBuildings(ML);
             DataProvider.TMS_Store.Collection_Buildings_3D.BuildIndexes(50);

@@ -163,8 +163,14 @@ class UserMap
     public bool Save()
     {
         ssDataAccess Access = ssDataAccessManager.GetDataAccess();
-        _id = Access.AddNewMyMap(_userID, _userEmail, _name, _description, (int)_access, _lastModified);
-        ssDataAccessManager.ReleaseDataAccess(Access);
+        try
+        {
+            _id = Access.AddNewMyMap(_userID, _userEmail, _name, _description, (int)_access, _lastModified);
+        }
+        finally
+        {
+            ssDataAccessManager.ReleaseDataAccess(Access);
+        }
         if (_id == -1)
         {
             return false;
@@ -196,11 +202,18 @@ class UserMap
         List<String> linesName;
 
         ssDataAccess Access = ssDataAccessManager.GetDataAccess();
-        bool result = Access.GetMyMapByID(
-            id, _userID, out name, out description, out access, out accessKey, out lastModified,
-            out pointsID, out pointsIcon, out pointsX, out pointsY, out pointsName,
-            out linesID, out linesName, out linesXYs);
-        ssDataAccessManager.ReleaseDataAccess(Access);
+        bool result;
+        try
+        {
+            result = Access.GetMyMapByID(
+                id, _userID, out name, out description, out access, out accessKey, out lastModified,
+                out pointsID, out pointsIcon, out pointsX, out pointsY, out pointsName,
+                out linesID, out linesName, out linesXYs);
+        }
+        finally
+        {
+            ssDataAccessManager.ReleaseDataAccess(Access);
+        }
 
         if (result)
         {
@@ -255,11 +268,18 @@ class UserMap
         List<String> linesName;
 
         ssDataAccess Access = ssDataAccessManager.GetDataAccess();
-        bool result = Access.GetMyMapViewByID(
-            id, key, out permission, out name, out description, out access, out lastModified,
-            out pointsID, out pointsIcon , out pointsX, out pointsY, out pointsName,
-            out linesID, out linesName, out linesXYs);
-        ssDataAccessManager.ReleaseDataAccess(Access);
+        bool result;
+        try
+        {
+            result = Access.GetMyMapViewByID(
+                id, key, out permission, out name, out description, out access, out lastModified,
+                out pointsID, out pointsIcon , out pointsX, out pointsY, out pointsName,
+                out linesID, out linesName, out linesXYs);
+        }
+        finally
+        {
+            ssDataAccessManager.ReleaseDataAccess(Access);
+        }
 
         if (result)
         {

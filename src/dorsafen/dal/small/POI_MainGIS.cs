@@ -244,7 +244,7 @@ namespace dorsafen.dal.small
                 string p = prefix + Generator.Code.ToString("0000000") + Postfix;
                 // A blank 16x16 white bitmap is the default icon. It stays in place when the file
                 // is missing, so Images returns an image rather than null after this call.
-                Bitmap b = new Bitmap(16, 16, PixelFormat.Format24bppRgb); Graphics g = Graphics.FromImage(b); g.Clear(Color.White);
+                Bitmap b = new Bitmap(16, 16, PixelFormat.Format24bppRgb); Graphics g = Graphics.FromImage(b); g.Clear(Color.White); g.Dispose();
                 if (File.Exists(p))
                 {
                     // The file stays open while the image is in use. It is opened through a stream
@@ -252,6 +252,7 @@ namespace dorsafen.dal.small
                     // backslash path. Load errors, such as an invalid format, go to the caller and
                     // stop the loop part-way.
                     Image i1 = Image.FromStream(File.OpenRead(p));
+                    b.Dispose();
                     // The cast assumes the file decodes to a raster bitmap. A metafile would throw
                     // InvalidCastException here.
                     b = (Bitmap)i1;
@@ -305,8 +306,7 @@ namespace dorsafen.dal.small
                 case 0x0201: return "0x2b01";
                 case 0x0202: return "0x2b01";
                 case 0x0203: return "0x2b04";
-                // The Lodging catch-all maps to the same target as the Food catch-all 0x0100.
-                case 0x0200: return "0x2a00";
+                case 0x0200: return "0x2b00";
 
                 case 0x0301: return "0x4c00";
                 case 0x0302: return "0x2c04";
