@@ -209,7 +209,7 @@ namespace RequestHandling
 			}
 			catch {}
 			string mod = GetRequestParametrAsString(context.Request, "mod");
-			M3D = mod=="3d";
+			if(mod != "") M3D = mod=="3d";
 
 			
 			string cm = GetRequestParametrAsString(context.Request, "cm");
@@ -309,7 +309,7 @@ namespace RequestHandling
 				int iY = 0;
 				if(!goF)
 				{
-					if(X < 180 && X < 180)
+					if(X < 180 && Y < 180)
 					{
 						TMS_Calculator.Project_Spherical_Mercator_Degree_To_Pixel(ref X, ref Y, ref iX, ref iY, p_Z);
 					}
@@ -384,6 +384,7 @@ namespace RequestHandling
 									GP.AddPolygon(ptsPoly);
 								}
 								G.FillPath(MapDrawingTools.bCityGreenBrush, GP);
+								GP.Dispose();
 							}
 						}
 					}
@@ -413,7 +414,8 @@ namespace RequestHandling
 								G.FillPath(MapDrawingTools.bSeaWaterBrush, GP);
 								// Outlining the water fill with a zero-width pen of the same brush
 								// closes hairline gaps between adjacent water polygons.
-								G.DrawPath(new Pen(MapDrawingTools.bSeaWaterBrush, 0), GP);
+								using(Pen pWaterEdge = new Pen(MapDrawingTools.bSeaWaterBrush, 0)) G.DrawPath(pWaterEdge, GP);
+								GP.Dispose();
 							}
 						}
 					}
@@ -467,8 +469,11 @@ namespace RequestHandling
 									}
 									// Each railway is drawn twice with two pens, the filling pen
 									// first and the inner pen second, to get a two-tone line.
-									G.DrawLines(MapDrawingTools.pRailwayPen_Filling, ptsPoly);
-									G.DrawLines(MapDrawingTools.pRailwayPen_Inner, ptsPoly);
+									if(MapDrawingTools.pRailwayPen_Filling != null)
+									{
+										G.DrawLines(MapDrawingTools.pRailwayPen_Filling, ptsPoly);
+										G.DrawLines(MapDrawingTools.pRailwayPen_Inner, ptsPoly);
+									}
 								}
 							}
 						}
@@ -501,6 +506,7 @@ namespace RequestHandling
 									}
 									G.FillPath(MapDrawingTools.bBuildingFillBrush, GP);
 									G.DrawPath(MapDrawingTools.bBuildingBorderPen, GP);
+									GP.Dispose();
 								}
 							}
 						}
@@ -643,18 +649,17 @@ namespace RequestHandling
 								int  lX = (tl.Figure[1].X-LeftOrigPic)>>shiftzoomfactor;
 								int lY = (tl.Figure[1].Y-UpperOrigPic)>>shiftzoomfactor;
 								// Labels are kept only if the anchor lies within about 110 px
-								// horizontally and 30 px vertically of a 256 px square from the
-								// picture origin.
-								if(lX > -110 && lX < (256+110) && lY > -30 && lY < (256+30))
+								// horizontally and 30 px vertically of the picture.
+								if(lX > -110 && lX < (W+110) && lY > -30 && lY < (H+30))
 								{
 									G.TranslateTransform(lX, lY);
 									// FontAngle is counter-clockwise, while GDI+ rotation is
 									// clockwise, hence the 360 minus angle.
 									G.RotateTransform(360-(float)tl.FontAngle);
-									// The font size halves per zoom step below 8: Z=8 gives 28,
-									// Z=7 gives 14, Z=6 gives 7, and Z=5 gives 3, which is under
-									// the 4 pt minimum so the label is skipped.
-									float sF = (float)(28>>(8-p_Z));
+									// The font size halves per zoom step below 8: Z=8 (and 9, 10)
+									// gives 28, Z=7 gives 14, Z=6 gives 7, and Z=5 gives 3, which
+									// is under the 4 pt minimum so the label is skipped.
+									float sF = (float)(28>>Math.Max(8-p_Z, 0));
 									if(sF >= 4.0f)
 									{
 										GraphicsPath Pathx = new GraphicsPath();
@@ -679,6 +684,7 @@ namespace RequestHandling
 						}
 						//==========================
 					}
+					fontFamily.Dispose();
 
 					//=========
 					if(M3D && p_Z > 15)
@@ -764,7 +770,7 @@ namespace RequestHandling
 															G.FillPath(MapDrawingTools.bBuilding3dLeftSideBrush, GP);
 														else
 															G.FillPath(MapDrawingTools.bBuilding3dRightSideBrush, GP);
-
+														GP.Dispose();
 													}
 												}
 												// The roof is filled after the walls so it covers
@@ -772,6 +778,7 @@ namespace RequestHandling
 												GraphicsPath GP2 = new GraphicsPath();
 												GP2.AddPolygon(ptsPoly);
 												G.FillPath(MapDrawingTools.bBuilding3dRoofBrush, GP2);
+												GP2.Dispose();
 											}
 										}
 									}
@@ -898,8 +905,9 @@ namespace RequestHandling
 
 									// The outline is drawn before the fill so the text body stays
 									// crisp on top of its border.
-									G.DrawPath(new Pen(new SolidBrush(_POI.DisplayRecords[p_Z].BorderColor), (float)_POI.DisplayRecords[p_Z].BorderDSize), GP);
-									G.FillPath(new SolidBrush(_POI.DisplayRecords[p_Z].TextColor), GP);
+									using(Pen pLabel = new Pen(_POI.DisplayRecords[p_Z].BorderColor, (float)_POI.DisplayRecords[p_Z].BorderDSize)) G.DrawPath(pLabel, GP);
+									using(SolidBrush bLabel = new SolidBrush(_POI.DisplayRecords[p_Z].TextColor)) G.FillPath(bLabel, GP);
+									GP.Dispose();
 								}
 							}
 							
@@ -959,7 +967,8 @@ namespace RequestHandling
 											GP.AddString(tstr, _POI.DisplayRecords[p_Z].LabelFont.FontFamily, (int)FontStyle.Bold, _POI.DisplayRecords[p_Z].LabelFont.Size, new Point(_XsisplayRecord+_POI.DisplayRecords[p_Z].LabelShiftX, _YsisplayRecord+_POI.DisplayRecords[p_Z].LabelShiftY), StrFormat1);  
 										}
 
-										G.FillPath(new SolidBrush(_POI.DisplayRecords[p_Z].TextColor), GP);
+										using(SolidBrush bLabel = new SolidBrush(_POI.DisplayRecords[p_Z].TextColor)) G.FillPath(bLabel, GP);
+										GP.Dispose();
 									}
 								}
 							}
@@ -1008,8 +1017,9 @@ namespace RequestHandling
 											GP.AddString(_POI.Name.Name_en, _POI.DisplayRecords[p_Z].LabelFont.FontFamily, (int)FontStyle.Bold, _POI.DisplayRecords[p_Z].LabelFont.Size, new Point(_XsisplayRecord+_POI.DisplayRecords[p_Z].LabelShiftX, _YsisplayRecord+_POI.DisplayRecords[p_Z].LabelShiftY), StrFormat1);  
 										}
 
-										G.DrawPath(new Pen(new SolidBrush(_POI.DisplayRecords[p_Z].BorderColor), (float)_POI.DisplayRecords[p_Z].BorderDSize), GP);
-										G.FillPath(new SolidBrush(_POI.DisplayRecords[p_Z].TextColor), GP);
+										using(Pen pLabel = new Pen(_POI.DisplayRecords[p_Z].BorderColor, (float)_POI.DisplayRecords[p_Z].BorderDSize)) G.DrawPath(pLabel, GP);
+										using(SolidBrush bLabel = new SolidBrush(_POI.DisplayRecords[p_Z].TextColor)) G.FillPath(bLabel, GP);
+										GP.Dispose();
 									}
 
 
@@ -1023,7 +1033,7 @@ namespace RequestHandling
 						int midX = bmp.Width>>1;
 						int midY = bmp.Height>>1;
 						Rectangle desRect_res = new Rectangle(midX-12, midY-32, 22, 32);
-						G.DrawImage(Image.FromFile(context.Server.MapPath("../img/map_icno/result1.png")), desRect_res, 0, 0, 22, 32, GraphicsUnit.Pixel);
+						using(Image imgResult = Image.FromFile(context.Server.MapPath("../img/map_icno/result1.png"))) G.DrawImage(imgResult, desRect_res, 0, 0, 22, 32, GraphicsUnit.Pixel);
 					}
 					//===================================
 
@@ -1035,7 +1045,10 @@ namespace RequestHandling
 					MemoryStream Screet = new MemoryStream(20*1024); 
 					bmp.Save(Screet, ImageFormat.Png);
 					Screet.WriteTo(context.Response.OutputStream);
+					StrFormat1.Dispose();
+					G.Dispose();
 				}
+				bmp.Dispose();
 			}
 			else if(cm == "rprpic")
 			{
@@ -1062,6 +1075,7 @@ namespace RequestHandling
 				MemoryStream Screet = new MemoryStream(20*1024); 
 				bmp.Save(Screet, ImageFormat.Png);
 				Screet.WriteTo(context.Response.OutputStream);
+				bmp.Dispose();
 			}
 
 		}
@@ -1076,6 +1090,7 @@ namespace RequestHandling
 			DrawMap(out bmp, 800, 500, Route, flags, mMap3D, CurrentLanguage, pathOfImages);
 			MemoryStream Screet = new MemoryStream(); 
 			bmp.Save(Screet, ImageFormat.Png);
+			bmp.Dispose();
 			return Screet.ToArray();
 		}
 
@@ -1178,6 +1193,7 @@ namespace RequestHandling
 							GP.AddPolygon(ptsPoly);
 						}
 						G.FillPath(MapDrawingTools.bCityGreenBrush, GP);
+						GP.Dispose();
 					}
 				}
 			}
@@ -1205,7 +1221,8 @@ namespace RequestHandling
 							GP.AddPolygon(ptsPoly);
 						}
 						G.FillPath(MapDrawingTools.bSeaWaterBrush, GP);
-						G.DrawPath(new Pen(MapDrawingTools.bSeaWaterBrush, 0), GP);
+						using(Pen pWaterEdge = new Pen(MapDrawingTools.bSeaWaterBrush, 0)) G.DrawPath(pWaterEdge, GP);
+						GP.Dispose();
 					}
 				}
 			}
@@ -1257,8 +1274,11 @@ namespace RequestHandling
 								ptsPoly[l].X = (Poly[l].X-LeftOrigPic)>>shiftzoomfactor;
 								ptsPoly[l].Y = (Poly[l].Y-UpperOrigPic)>>shiftzoomfactor;
 							}
-							G.DrawLines(MapDrawingTools.pRailwayPen_Filling, ptsPoly);
-							G.DrawLines(MapDrawingTools.pRailwayPen_Inner, ptsPoly);
+							if(MapDrawingTools.pRailwayPen_Filling != null)
+							{
+								G.DrawLines(MapDrawingTools.pRailwayPen_Filling, ptsPoly);
+								G.DrawLines(MapDrawingTools.pRailwayPen_Inner, ptsPoly);
+							}
 						}
 					}
 				}
@@ -1290,6 +1310,7 @@ namespace RequestHandling
 							}
 							G.FillPath(MapDrawingTools.bBuildingFillBrush, GP);
 							G.DrawPath(MapDrawingTools.bBuildingBorderPen, GP);
+							GP.Dispose();
 						}
 					}
 				}
@@ -1418,6 +1439,7 @@ namespace RequestHandling
 					G.DrawLine(roadPen, (Route[i-1].X-LeftOrigPic)>>shiftzoomfactor, (Route[i-1].Y-UpperOrigPic)>>shiftzoomfactor, (Route[i].X-LeftOrigPic)>>shiftzoomfactor, (Route[i].Y-UpperOrigPic)>>shiftzoomfactor);
 				}
 			}
+			roadPen.Dispose();
 
 			//=========
 			Brush bStateTextBrush = MapDrawingTools.bTextLabelBrush;
@@ -1440,11 +1462,11 @@ namespace RequestHandling
 					{
 						int  iX = (tl.Figure[1].X-LeftOrigPic)>>shiftzoomfactor;
 						int iY = (tl.Figure[1].Y-UpperOrigPic)>>shiftzoomfactor;
-						if(iX > -110 && iX < (256+110) && iY > -30 && iY < (256+30))
+						if(iX > -110 && iX < (bmp.Width+110) && iY > -30 && iY < (bmp.Height+30))
 						{
 							G.TranslateTransform(iX, iY);
 							G.RotateTransform(360-(float)tl.FontAngle);
-							float sF = (float)(28>>(8-p_Z));
+							float sF = (float)(28>>Math.Max(8-p_Z, 0));
 							if(sF >= 4.0f)
 							{
 								GraphicsPath Pathx = new GraphicsPath();
@@ -1465,6 +1487,7 @@ namespace RequestHandling
 				}
 				//==========================
 			}
+			fontFamily.Dispose();
 					
 			//=========
 			if(mMap3D && p_Z > 15)
@@ -1527,12 +1550,13 @@ namespace RequestHandling
 													G.FillPath(MapDrawingTools.bBuilding3dLeftSideBrush, GP);
 												else
 													G.FillPath(MapDrawingTools.bBuilding3dRightSideBrush, GP);
-
+												GP.Dispose();
 											}
 										}
 										GraphicsPath GP2 = new GraphicsPath();
 										GP2.AddPolygon(ptsPoly);
 										G.FillPath(MapDrawingTools.bBuilding3dRoofBrush, GP2);
+										GP2.Dispose();
 									}
 								}
 							}
@@ -1622,8 +1646,9 @@ namespace RequestHandling
 									GP.AddString(tstr, _POI.DisplayRecords[p_Z].LabelFont.FontFamily, (int)FontStyle.Bold, _POI.DisplayRecords[p_Z].LabelFont.Size, new Point(_XsisplayRecord+_POI.DisplayRecords[p_Z].LabelShiftX, _YsisplayRecord+_POI.DisplayRecords[p_Z].LabelShiftY), StrFormat1);  
 								}
 
-								G.DrawPath(new Pen(new SolidBrush(_POI.DisplayRecords[p_Z].BorderColor), (float)_POI.DisplayRecords[p_Z].BorderDSize), GP);
-								G.FillPath(new SolidBrush(_POI.DisplayRecords[p_Z].TextColor), GP);
+								using(Pen pLabel = new Pen(_POI.DisplayRecords[p_Z].BorderColor, (float)_POI.DisplayRecords[p_Z].BorderDSize)) G.DrawPath(pLabel, GP);
+								using(SolidBrush bLabel = new SolidBrush(_POI.DisplayRecords[p_Z].TextColor)) G.FillPath(bLabel, GP);
+								GP.Dispose();
 							}
 						}
 					}
@@ -1671,8 +1696,9 @@ namespace RequestHandling
 									GP.AddString(_POI.Name.Name_en, _POI.DisplayRecords[p_Z].LabelFont.FontFamily, (int)FontStyle.Bold, _POI.DisplayRecords[p_Z].LabelFont.Size, new Point(_XsisplayRecord+_POI.DisplayRecords[p_Z].LabelShiftX, _YsisplayRecord+_POI.DisplayRecords[p_Z].LabelShiftY), StrFormat1);  
 								}
 
-								G.DrawPath(new Pen(new SolidBrush(_POI.DisplayRecords[p_Z].BorderColor), (float)_POI.DisplayRecords[p_Z].BorderDSize), GP);
-								G.FillPath(new SolidBrush(_POI.DisplayRecords[p_Z].TextColor), GP);
+								using(Pen pLabel = new Pen(_POI.DisplayRecords[p_Z].BorderColor, (float)_POI.DisplayRecords[p_Z].BorderDSize)) G.DrawPath(pLabel, GP);
+								using(SolidBrush bLabel = new SolidBrush(_POI.DisplayRecords[p_Z].TextColor)) G.FillPath(bLabel, GP);
+								GP.Dispose();
 							}
 
 
@@ -1696,8 +1722,10 @@ namespace RequestHandling
 				Rectangle desRect_res = new Rectangle(midX-12, midY-32, 22, 32);
 				// Flag i uses the icon file path+(i+1)+".png", so the start flag is icon 1. The
 				// icon's tip sits on the flag point.
-				G.DrawImage(Image.FromFile(path+(i+1)+".png"), desRect_res, 0, 0, 22, 32, GraphicsUnit.Pixel);
+				using(Image imgFlag = Image.FromFile(path+(i+1)+".png")) G.DrawImage(imgFlag, desRect_res, 0, 0, 22, 32, GraphicsUnit.Pixel);
 			}
+			StrFormat1.Dispose();
+			G.Dispose();
 		}
 
 		/// <summary>

@@ -59,8 +59,8 @@ namespace RequestHandling
         public Pen pRiverWaterPen;
         public Pen pStateBorderPen;
         public Pen pDistrictBorderPen;
-        public Pen pRailwayPen_Filling;
-        public Pen pRailwayPen_Inner;
+        public Pen pRailwayPen_Filling = new Pen(Color.Empty);
+        public Pen pRailwayPen_Inner = new Pen(Color.Empty);
         public Brush bBuildingFillBrush;
         public Pen bBuildingBorderPen;
         public Brush bBuilding3dRoofBrush;
@@ -117,11 +117,6 @@ namespace RequestHandling
             iattrWhite.SetColorKey(Color.White, Color.White);
             iattrWhiteZone.SetColorKey(Color.FromArgb(224, 224, 224), Color.White);
             iattrBlackZone.SetColorKey(Color.Black, Color.FromArgb(32,32,32));
-
-
-            pStateBorderPen.DashStyle = DashStyle.DashDot;
-            pDistrictBorderPen.DashStyle = DashStyle.DashDot;
-            pRailwayPen_Inner.DashStyle = DashStyle.Dash;
         }
 
         public MapBuilderXYZ(MapBuilderXYZ MB)
@@ -293,8 +288,8 @@ namespace RequestHandling
 
                 Color clrRailway = cfgFullFile.GetSetting("railways/fill/color", Color.Empty);
                 // The railway pens are replaced only when both a colour and a positive width are
-                // set. Otherwise they keep their earlier value, and on first load that value is
-                // null.
+                // set. Otherwise they keep their earlier value, and on first load that value is a
+                // default pen with an empty colour.
                 if (clrRailway != Color.Empty)
                 {
                     float fRailwayWidth = cfgFullFile.GetSetting("railways/width", 0f);
@@ -349,6 +344,10 @@ namespace RequestHandling
                         }
                     }
                 }
+
+                pStateBorderPen.DashStyle = DashStyle.DashDot;
+                pDistrictBorderPen.DashStyle = DashStyle.DashDot;
+                pRailwayPen_Inner.DashStyle = DashStyle.Dash;
             }
         }
 
@@ -589,6 +588,7 @@ namespace RequestHandling
                                 GP.AddPolygon(Pts);
                             }
                             G.FillPath(bCityGreenBrush, GP);
+                            GP.Dispose();
                         }
                     }
                 }
@@ -618,7 +618,8 @@ namespace RequestHandling
                             // A zero-width pen outlines the filled water polygon in its own
                             // colour. This covers the thin anti-aliased seam along the edge of the
                             // fill.
-                            G.DrawPath(new Pen(bSeaWaterBrush, 0f), GP);
+                            using (Pen pWaterEdge = new Pen(bSeaWaterBrush, 0f)) G.DrawPath(pWaterEdge, GP);
+                            GP.Dispose();
                         }
                     }
                 }
@@ -713,6 +714,7 @@ namespace RequestHandling
                                 }
                                 G.FillPath(bBuildingFillBrush, GP);
                                 G.DrawPath(bBuildingBorderPen, GP);
+                                GP.Dispose();
 
 
                                 if (zL > 16)
@@ -734,18 +736,20 @@ namespace RequestHandling
                                         YMax1 >>= 1;
 
                                         GraphicsPath gpT = new GraphicsPath();
-                                        gpT.AddString(val1, new FontFamily("Arial"), 1, 9, new Point(XMax1, YMax1), format);
+                                        using (FontFamily ffNumber = new FontFamily("Arial")) gpT.AddString(val1, ffNumber, 1, 9, new Point(XMax1, YMax1), format);
                                         // The label is drawn with a 2px white outline first and
                                         // then filled grey. This keeps the number readable on top
                                         // of the building fill.
-                                        G.DrawPath(new Pen(Brushes.White, 2f), gpT);
-                                        G.FillPath(new SolidBrush(Color.FromArgb(100, 100, 100)), gpT);
+                                        using (Pen pNumber = new Pen(Brushes.White, 2f)) G.DrawPath(pNumber, gpT);
+                                        using (SolidBrush bNumber = new SolidBrush(Color.FromArgb(100, 100, 100))) G.FillPath(bNumber, gpT);
+                                        gpT.Dispose();
                                     }
                                 }
 
                             }
                         }
                     }
+                    format.Dispose();
                 }
 
                 List<Point[]> Points = new List<Point[]>(64);
@@ -944,12 +948,10 @@ namespace RequestHandling
                             {
                                 if (c.Text.Equals("XƏZƏR DƏNİZİ") || c.Text.Equals("КАСПИЙСКОЕ МОРЕ") || c.Text.Equals("Caspian Sea"))
                                 {
-                                    // In "170 >> 8 - zL" the subtraction binds first, so this is
-                                    // 170 >> (8 - zL). The shift halves for each zoom step below
-                                    // 8: at zoom 8 it is 170 px, at zoom 7 it is 85. At zoom 9 and
-                                    // 10 the shift count is negative, and C# masks it to 5 bits,
-                                    // so the result is not a doubling.
-                                    _x += (170 >> 8 - zL);
+                                    // The shift halves for each zoom step below 8: at zoom 8 it
+                                    // is 170 px, at zoom 7 it is 85. At zoom 9 and 10 it stays
+                                    // 170 px, as a negative shift count would be masked to 5 bits.
+                                    _x += (170 >> Math.Max(8 - zL, 0));
                                 }
 
                                 // The transform is set per label so the text can be drawn rotated
@@ -959,8 +961,9 @@ namespace RequestHandling
                                 G.RotateTransform(360 - c.FontAngle);
 
                                 // The font size follows the same halving per zoom step: 28 at zoom
-                                // 8, 14 at zoom 7, 7 at zoom 6. Labels smaller than 4 are skipped.
-                                float emSize = (28 >> 8 - zL);
+                                // 8 (and 9, 10), 14 at zoom 7, 7 at zoom 6. Labels smaller than 4
+                                // are skipped.
+                                float emSize = (28 >> Math.Max(8 - zL, 0));
 
                                 if (emSize >= 4)
                                 {
@@ -982,6 +985,7 @@ namespace RequestHandling
                         }
                     }
                 }
+                fontArial.Dispose();
 
                 if(MapMode3D == true && zL > 15)
                 {
@@ -1095,6 +1099,7 @@ namespace RequestHandling
                                                         {
                                                             G.FillPath(bBuilding3dRightSideBrush, gp);
                                                         }
+                                                        gp.Dispose();
                                                     }
                                                 }
 
@@ -1238,17 +1243,20 @@ namespace RequestHandling
 
                                     // The label is outlined first and then filled, so the fill
                                     // sits on top of the outline.
-                                    G.DrawPath(new Pen(new SolidBrush(P.DisplayRecords[zL].BorderColor), (float)P.DisplayRecords[zL].BorderDSize), gpc2);
-                                    G.FillPath(new SolidBrush(P.DisplayRecords[zL].TextColor), gpc2);
+                                    using (Pen pLabel = new Pen(P.DisplayRecords[zL].BorderColor, (float)P.DisplayRecords[zL].BorderDSize)) G.DrawPath(pLabel, gpc2);
+                                    using (SolidBrush bLabel = new SolidBrush(P.DisplayRecords[zL].TextColor)) G.FillPath(bLabel, gpc2);
+                                    gpc2.Dispose();
                                 }
                             }
                         }
                     }
                 }
 
+                format1.Dispose();
                 Font f1 = new Font("Arial", 14, FontStyle.Bold, GraphicsUnit.Pixel);
 
-                G.DrawString("DalneNor.Az", f1, new SolidBrush(Color.FromArgb(50, Color.Black)), new PointF(128, 0));
+                using (SolidBrush bMark = new SolidBrush(Color.FromArgb(50, Color.Black))) G.DrawString("DalneNor.Az", f1, bMark, new PointF(128, 0));
+                f1.Dispose();
 
 
                 // The format selected when options were loaded decides how the tile is encoded. It
@@ -1261,7 +1269,7 @@ namespace RequestHandling
                 {
                     // GIF output is first reduced to the web palette, because GIF holds at most
                     // 256 colours.
-                    Qt.Quantize(bmp).Save(context.Response.OutputStream, ImageFormat.Gif);
+                    using (Bitmap bmpGif = Qt.Quantize(bmp)) bmpGif.Save(context.Response.OutputStream, ImageFormat.Gif);
                 }
                 else if (Output_PNG)
                 {

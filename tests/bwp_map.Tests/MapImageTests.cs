@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Support.config;
 using Xunit;
@@ -93,6 +94,28 @@ namespace bwp_map.Tests
                 }
         }
 
+        /// <summary> Builds a tile builder from a copy of the configuration folder whose settings have no railways; the site's settings file stays as it is for its readers. </summary>
+        [Fact]
+        public void TileBuilderStartsWithoutRailwaySettings()
+        {
+            string folder = ssToolSettings.configurationPath;
+            string copy = Path.Combine(Path.GetTempPath(), "bwp_map_config_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(copy);
+            foreach (string file in Directory.GetFiles(folder))
+                File.Copy(file, copy + Path.GetFileName(file));
+            File.WriteAllText(copy + "map_clrs_def.xml", Regex.Replace(File.ReadAllText(SettingsFile), "<railways>.*</railways>", ""));
+            ssToolSettings.configurationPath = copy;
+            try
+            {
+                new RequestHandling.MapBuilderXYZ();
+            }
+            finally
+            {
+                ssToolSettings.configurationPath = folder;
+                Directory.Delete(copy, true);
+            }
+        }
+
         [Fact]
         public void StatusAndPicturesOfTheAskedSize()
         {
@@ -114,6 +137,15 @@ namespace bwp_map.Tests
                 {
                     Assert.Equal(new Size(300, 200), picture.Size);
                     Assert.Equal(icon.GetPixel(4, 8), picture.GetPixel(146, 100));
+                }
+                // The BAKU label of the sample map is drawn at zoom 10 too, in the labels' colour (#5a5a5a).
+                using (var picture = Decode(visitor.Bytes("mapspic.do?cm=getpic&cx=49.837&cy=40.42&cz=10&w=300&h=200&lng=en&pois=00000000000")))
+                {
+                    int labelled = 0;
+                    for (int x = 150; x < 300; x++)
+                        for (int y = 90; y < 140; y++)
+                            if (picture.GetPixel(x, y) == Color.FromArgb(0x5a, 0x5a, 0x5a)) labelled++;
+                    Assert.True(labelled > 100, labelled.ToString());
                 }
             }
         }
