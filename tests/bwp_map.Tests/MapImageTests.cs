@@ -63,7 +63,10 @@ namespace bwp_map.Tests
         /// <summary> The builders read the output format again on the configuration timer (every 10 s). </summary>
         static byte[] TileOnceTheSettingsSay(Site visitor, string settings, string mediaType)
         {
-            File.WriteAllText(SettingsFile, settings);
+            // This process's own configuration timer reads the file too, so a write may meet a sharing violation.
+            for (int i = 0; ; i++)
+                try { File.WriteAllText(SettingsFile, settings); break; }
+                catch (IOException) when (i < 50) { Thread.Sleep(100); }
             for (int i = 0; i < 60; i++)
             {
                 var answer = visitor.Get(Tile + "&lng=en");
