@@ -578,18 +578,18 @@ namespace dorsafen.bll
                     }
                     if (road != null)
                     {
+                        // For a car, each road adds Length / (Speed * 16.7) to the time. For
+                        // example, 1000 at speed 60 adds about 1.0. Roads with speed 0 or less
+                        // add nothing, and walking (-1) is left untouched so the later
+                        // length-based estimate still applies.
+                        if (duration != -1 && road.Speed > 0)
+                        {
+                            duration += road.Length / (road.Speed * 16.7);
+                        }
                         // Same street: the road extends the current "go" step instead of starting
                         // a new one.
                         if (prev.AddressLocator.Street == road.AddressLocator.Street)
                         {
-                            // For a car, each road adds Length / (Speed * 16.7) to the time. For
-                            // example, 1000 at speed 60 adds about 1.0. Roads with speed 0 or less
-                            // add nothing, and walking (-1) is left untouched so the later
-                            // length-based estimate still applies.
-                            if (duration != -1 && road.Speed > 0)
-                            {
-                                duration += road.Length / (road.Speed * 16.7);
-                            }
                             Length += road.Length;
                             prev = road;
                         }
@@ -637,14 +637,14 @@ namespace dorsafen.bll
                             RTotalLen += Length;
                             Length = road.Length;
                             prev = road;
-                            if (duration != -1 && road.Speed > 0)
-                            {
-                                duration += road.Length / (road.Speed * 16.7);
-                            }
                         }
 
                     }
                 }
+            }
+            if (duration != -1 && Route.FinishRoad.Speed > 0)
+            {
+                duration += Route.FinishTrackLength / (Route.FinishRoad.Speed * 16.7);
             }
             // The finish road is handled like one more road. If it is on the current street, its
             // track is folded into the last "go" step; otherwise a turn onto it is written and its
@@ -653,10 +653,6 @@ namespace dorsafen.bll
             {
                 Length += Route.FinishTrackLength;
                 prev = Route.FinishRoad;
-                if (duration != -1 && prev.Speed > 0)
-                {
-                    duration += Route.FinishTrackLength / (prev.Speed * 16.7);
-                }
                 if (Lng == Cultures.LNG_AZ)
                 {
                     start = (prev.AddressLocator.Street == null ? "" : prev.AddressLocator.Street.Name_az);
@@ -711,10 +707,6 @@ namespace dorsafen.bll
                 NN++;
                 RTotalLen += Length;
                 Length = Route.FinishTrackLength;
-                if (duration != -1 && Route.FinishRoad.Speed > 0)
-                {
-                    duration += Route.FinishTrackLength / (Route.FinishRoad.Speed * 16.7);
-                }
                 if (Lng == Cultures.LNG_AZ)
                 {
                     start = (Route.FinishRoad.AddressLocator.Street == null ? "" : Route.FinishRoad.AddressLocator.Street.Name_az);
@@ -908,12 +900,12 @@ namespace dorsafen.bll
                     }
                     if (road != null)
                     {
+                        if (duration != -1 && road.Speed > 0)
+                        {
+                            duration += road.Length / (road.Speed * 16.7);
+                        }
                         if (prev.AddressLocator.Street == road.AddressLocator.Street)
                         {
-                            if (duration != -1 && road.Speed > 0)
-                            {
-                                duration += road.Length / (road.Speed * 16.7);
-                            }
                             Length += road.Length;
                             prev = road;
                         }
@@ -954,23 +946,19 @@ namespace dorsafen.bll
                             RTotalLen += Length;
                             Length = road.Length;
                             prev = road;
-                            if (duration != -1 && road.Speed > 0)
-                            {
-                                duration += road.Length / (road.Speed * 16.7);
-                            }
                         }
 
                     }
                 }
             }
+            if (duration != -1 && Route.FinishRoad.Speed > 0)
+            {
+                duration += Route.FinishTrackLength / (Route.FinishRoad.Speed * 16.7);
+            }
             if (prev.AddressLocator.Street == Route.FinishRoad.AddressLocator.Street)
             {
                 Length += Route.FinishTrackLength;
                 prev = Route.FinishRoad;
-                if (duration != -1 && prev.Speed > 0)
-                {
-                    duration += Route.FinishTrackLength / (prev.Speed * 16.7);
-                }
                 if (Lng == Cultures.LNG_AZ)
                 {
                     start = (prev.AddressLocator.Street == null ? "" : prev.AddressLocator.Street.Name_az);
@@ -1025,10 +1013,6 @@ namespace dorsafen.bll
                 NN++;
                 RTotalLen += Length;
                 Length = Route.FinishTrackLength;
-                if (duration != -1 && Route.FinishRoad.Speed > 0)
-                {
-                    duration += Route.FinishTrackLength / (Route.FinishRoad.Speed * 16.7);
-                }
                 if (Lng == Cultures.LNG_AZ)
                 {
                     start = (Route.FinishRoad.AddressLocator.Street == null ? "" : Route.FinishRoad.AddressLocator.Street.Name_az);
@@ -1220,14 +1204,14 @@ namespace dorsafen.bll
                     }
                     if (road != null)
                     {
+                        if (duration != -1 && road.Speed > 0)
+                        {
+                            duration += road.Length / (road.Speed * 16.7);
+                        }
                         // Street identity is compared by reference, as in the other variants, so
                         // two distinct street objects with the same name still produce a turn.
                         if (prev.AddressLocator.Street == road.AddressLocator.Street)
                         {
-                            if (duration != -1 && road.Speed > 0)
-                            {
-                                duration += road.Length / (road.Speed * 16.7);
-                            }
                             Length += road.Length;
                             prev = road;
                         }
@@ -1269,23 +1253,19 @@ namespace dorsafen.bll
                             RTotalLen += Length;
                             Length = road.Length;
                             prev = road;
-                            if (duration != -1 && road.Speed > 0)
-                            {
-                                duration += road.Length / (road.Speed * 16.7);
-                            }
                         }
 
                     }
                 }
             }
+            if (duration != -1 && Route.FinishRoad.Speed > 0)
+            {
+                duration += Route.FinishTrackLength / (Route.FinishRoad.Speed * 16.7);
+            }
             if (prev.AddressLocator.Street == Route.FinishRoad.AddressLocator.Street)
             {
                 Length += Route.FinishTrackLength;
                 prev = Route.FinishRoad;
-                if (duration != -1 && prev.Speed > 0)
-                {
-                    duration += Route.FinishTrackLength / (prev.Speed * 16.7);
-                }
                 if (Lng == Cultures.LNG_AZ)
                 {
                     start = (prev.AddressLocator.Street == null ? "" : prev.AddressLocator.Street.Name_az);
@@ -1342,10 +1322,6 @@ namespace dorsafen.bll
                 NN++;
                 RTotalLen += Length;
                 Length = Route.FinishTrackLength;
-                if (duration != -1 && Route.FinishRoad.Speed > 0)
-                {
-                    duration += Route.FinishTrackLength / (Route.FinishRoad.Speed * 16.7);
-                }
                 if (Lng == Cultures.LNG_AZ)
                 {
                     start = (Route.FinishRoad.AddressLocator.Street == null ? "" : Route.FinishRoad.AddressLocator.Street.Name_az);
